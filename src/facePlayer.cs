@@ -1,0 +1,20 @@
+using UnityEngine;
+
+/// <summary>
+/// Both callbacks are empty, so this component does nothing.
+/// </summary>
+public class facePlayer : MonoBehaviour
+{
+
+    // Start is called before the first frame update
+    void Start()
+    {
+        
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        
+    }
+}
