@@ -55,9 +55,11 @@ public class ApplePie : InteractableItem
 
     [SyncVar(hook = nameof(HandleFillamentChange))]
     private float fillament; // Synced among clients
+    public float Networkfillament { get => fillament; set => GeneratedSyncVarSetter(value, ref fillament, 1UL, HandleFillamentChange); }
 
     [SyncVar(hook = nameof(HandleSlicesChange))]
     public int NumApples;
+    public int NetworkNumApples { get => NumApples; set => GeneratedSyncVarSetter(value, ref NumApples, 2UL, HandleSlicesChange); }
 
     private int lastPlayerToInteract = -1;
 
@@ -74,6 +76,7 @@ public class ApplePie : InteractableItem
 
     [SyncVar(hook = nameof(HandleStatusChangeServer))]
     public Status CurrentStatus;
+    public Status NetworkCurrentStatus { get => CurrentStatus; set => GeneratedSyncVarSetter(value, ref CurrentStatus, 4UL, HandleStatusChangeServer); }
 
     /// <summary>
     /// Handles all calls dealing with the Status changing on the Server

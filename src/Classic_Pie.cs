@@ -118,7 +118,7 @@ public class Classic_Pie : Game
         if (o is ApplePieEvent)
         {
             var aEvent = (ApplePieEvent)o;
-            if (aEvent.EventType == ApplePieEvent.Type.STATUS_SWITCH)
+            if (aEvent.EventType == ApplePieEvent.Type.STATUSCHAGE)
             {
                 // Status switches drive the round forward: DOUGH gives 500 and unlocks the apple
                 // and knife, APPLES unlocks the cinnamon can, FILLAMENT makes the raw pie
@@ -191,7 +191,7 @@ public class Classic_Pie : Game
 
                 // ENTER and Exit change who gets the "Defend your oven!" hint, so every player's
                 // hint is refreshed.
-                if (oEvent.EventType == OvenEvent.Type.ENTER)
+                if (oEvent.EventType == OvenEvent.Type.Enter)
                 {
                     playerWithPieInOven = oEvent.PlayerNumber;
                     UpdateGamePlayersTopText();

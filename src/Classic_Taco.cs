@@ -141,9 +141,9 @@ public class Classic_Taco : Game
                 defaultTopText = "Pick up the taco and give it to the customer!";
             }
 
-            // Only a STATUS_SWITCH to CHEESE makes the taco carryable, so the hand-in cannot
+            // Only a STATUSCHAGE to CHEESE makes the taco carryable, so the hand-in cannot
             // happen before the cheese step.
-            if (tEvent.EventType == TacoEvent.Type.STATUS_SWITCH && tEvent.TacoStatus == Taco.Status.CHEESE)
+            if (tEvent.EventType == TacoEvent.Type.STATUSCHAGE && tEvent.TacoStatus == Taco.Status.CHEESE)
                 tEvent.EventTaco.CanPickUp = true;
             // =======================LETTUCE SPECIFIC COOMMANDS===========================
         }
@@ -193,7 +193,7 @@ public class Classic_Taco : Game
 
                 // ENTER, Exit and NEEDFLIP each return after refreshing the hints, because all of
                 // them change the owner's "Defend" or "Flip" hint.
-                if (sEvent.EventType == StoveEvent.Type.ENTER)
+                if (sEvent.EventType == StoveEvent.Type.Enter)
                 {
                     playerWithBeefInOven = sEvent.PlayerNumber;
                     UpdateGamePlayersTopText();
@@ -220,7 +220,7 @@ public class Classic_Taco : Game
         else if (o is CheeseEvent)
         {
             var cEvent = (CheeseEvent)o;
-            if (cEvent.EventType == CheeseEvent.Type.TRIGGER)
+            if (cEvent.EventType == CheeseEvent.Type.GRATED)
             {
                 //give points
                 var gator = Room.FindPlayer(cEvent.PlayerNumber);

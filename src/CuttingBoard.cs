@@ -14,6 +14,7 @@ public class CuttingBoard : InteractableItem
 
     [SyncVar(hook = nameof(HandleItemChange))]
     private Item item;
+    public Item Networkitem { get => item; set => GeneratedSyncVarSetter(value, ref item, 1UL, HandleItemChange); }
 
     [SerializeField] public int PlayerOwnerNumber = -1;
 

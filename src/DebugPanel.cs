@@ -26,12 +26,29 @@ public class DebugPanel : NetworkBehaviour
         }
     }
 
+    private bool shown;
+
+    /// <summary>
+    /// Shows or hides all the rows together.
+    /// </summary>
     public void ToggleDebugPanel()
     {
-        
+        shown = !shown;
+        foreach (DebugPlayer row in players)
+            row.gameObject.SetActive(shown);
     }
+
+    /// <summary>
+    /// While shown, each row keeps its player's name; a row whose player is not in the game is hidden.
+    /// </summary>
     private void Update()
     {
-        
+        if (!shown) return;
+        foreach (DebugPlayer row in players)
+        {
+            NetworkGamePlayer player = Room.FindPlayer(row.playerNumber);
+            row.gameObject.SetActive(player != null);
+            if (player != null) row.SetNameText(player.DisplayName);
+        }
     }
 }

@@ -49,6 +49,7 @@ public class DoughBall : InteractableItem
 
     [SyncVar]
     private int punches = 0;
+    public int Networkpunches { get => punches; set => GeneratedSyncVarSetter(value, ref punches, 1UL, null); }
 
     public void Start()
     {
@@ -100,6 +101,7 @@ public class DoughBall : InteractableItem
         // sideways push within maxOffset.
         rb.velocity = new Vector3(0, 0, 0);
         rb.AddForce(new Vector3(Random.Range(-maxOffset, maxOffset), UpForce, Random.Range(-maxOffset, maxOffset)), ForceMode.Impulse);
+        Shrink();
     }
 
     [ClientRpc]

@@ -17,6 +17,7 @@ public class GroundItem : InteractableItem
     /// </summary>
     [SyncVar(hook = nameof(HandleItemChange))]
     public Item item;
+    public Item Networkitem { get => item; set => GeneratedSyncVarSetter(value, ref item, 1UL, HandleItemChange); }
 
     [SerializeField] private ItemDisplay groundItemDisplay;
     [SerializeField] private MeshRenderer boxMesh;

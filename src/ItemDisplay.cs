@@ -14,6 +14,7 @@ public class ItemDisplay : NetworkBehaviour
 
     [SyncVar(hook = nameof(OnItemChanged))]
     public Item currentItem;
+    public Item NetworkcurrentItem { get => currentItem; set => GeneratedSyncVarSetter(value, ref currentItem, 1UL, OnItemChanged); }
 
     private GameObject heldMesh;
     public void Start()

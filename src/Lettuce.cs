@@ -9,6 +9,7 @@ public class Lettuce : InteractableItem
 {
     [SyncVar(hook = nameof(HandleCutsChange))]
     public int Cuts;
+    public int NetworkCuts { get => Cuts; set => GeneratedSyncVarSetter(value, ref Cuts, 1UL, HandleCutsChange); }
 
     [SerializeField] private GroundItem groundItemPrefab;
     [SerializeField] private RandomSound randomSound;

@@ -17,10 +17,12 @@ public class Oven : InteractableItem
     private Game game;
 
     [SyncVar(hook = nameof(HandleItemChange))] public Item item;
+    public Item Networkitem { get => item; set => GeneratedSyncVarSetter(value, ref item, 1UL, HandleItemChange); }
     
     [SyncVar] [SerializeField] public int playerOwnerNumber;
 
     [SyncVar(hook = nameof(ServerHandleFireChange))] public bool IsOnFire;
+    public bool NetworkIsOnFire { get => IsOnFire; set => GeneratedSyncVarSetter(value, ref IsOnFire, 4UL, ServerHandleFireChange); }
 
     /// <summary>
     /// A fire lasts baseFireTime seconds. fireTime is reset to this at each ignition.

@@ -15,6 +15,7 @@ public class ShoppingCart : NetworkBehaviour
 
     [SyncVar(hook = nameof(HandleMaterialChange))]
     private string matName;
+    public string NetworkmatName { get => matName; set => GeneratedSyncVarSetter(value, ref matName, 1UL, HandleMaterialChange); }
 
     // The number of the player this cart belongs to
     [HideInInspector]
@@ -41,16 +42,16 @@ public class ShoppingCart : NetworkBehaviour
         {
             // WE USE A MAX OF 4 PLAYERS PER ROOM
             case 0:
-                matName = "Materials/Player-Default";
+                NetworkmatName = "Materials/Player-Default";
                 break;
             case 1:
-                matName = "Materials/Player2";
+                NetworkmatName = "Materials/Player2";
                 break;
             case 2:
-                matName = "Materials/Player3";
+                NetworkmatName = "Materials/Player3";
                 break;
             case 3:
-                matName = "Materials/Player4";
+                NetworkmatName = "Materials/Player4";
                 break;
             default:
                 break;

@@ -19,6 +19,7 @@ public class StoveTop : InteractableItem
     /// </summary>
     [SyncVar(hook = nameof(ServerHandleFireChange))]
     public bool IsOnFire = false;
+    public bool NetworkIsOnFire { get => IsOnFire; set => GeneratedSyncVarSetter(value, ref IsOnFire, 1UL, ServerHandleFireChange); }
 
     [SerializeField]
     private GameObject firePS = null;
@@ -57,6 +58,7 @@ public class StoveTop : InteractableItem
 
     [SyncVar(hook = nameof(HandleItemChange))]
     public Item item;
+    public Item Networkitem { get => item; set => GeneratedSyncVarSetter(value, ref item, 2UL, HandleItemChange); }
 
 
 
@@ -83,7 +85,7 @@ public class StoveTop : InteractableItem
 
     private void Awake()
     {
-        item = new Item(Item.ItemID.EMPTY);
+        Networkitem = new Item(Item.ItemID.EMPTY);
         itemDisplay.SetItem(item);
         itemDisStartLoc = itemDisplay.transform.position;
         itemDIsStartRot = itemDisplay.transform.rotation;
@@ -105,7 +107,7 @@ public class StoveTop : InteractableItem
             }
             else
             {
-                IsOnFire = false;
+                NetworkIsOnFire = false;
             }
         }
 
@@ -163,7 +165,7 @@ public class StoveTop : InteractableItem
         if (item.TimeToCook <= 0f)
         {
             // Assigning a new item resyncs it and updates the display through HandleItemChange.
-            item = item.UpgradeToNextItem();
+            Networkitem = item.UpgradeToNextItem();
 
             game.UpdateGame(new StoveEvent(item, playerOwnerNumber, StoveEvent.Type.COOKED));
             StartSizzleProblem();
@@ -187,7 +189,7 @@ public class StoveTop : InteractableItem
     [Server]
     public void SetItem(Item newItem)
     {
-        item = newItem;
+        Networkitem = newItem;
     }
 
     private void HandleItemChange(Item oldItem, Item newItem)
@@ -208,9 +210,9 @@ public class StoveTop : InteractableItem
 
         // The item is set before Spawn, so the spawned object carries it to the clients.
         GroundItem burntItem = Instantiate<GroundItem>(groundItemPrefab);
-        burntItem.item = item;
+        burntItem.Networkitem = item;
         burntItem.transform.position = transform.position + transform.forward * 1.0f;
-        item = new Item(Item.ItemID.EMPTY);
+        Networkitem = new Item(Item.ItemID.EMPTY);
         NetworkServer.Spawn(burntItem.gameObject);
         Rigidbody rb = burntItem.gameObject.GetComponent<Rigidbody>();
         // Throw the item slightly
@@ -276,7 +278,7 @@ public class StoveTop : InteractableItem
         // Fire starter
         if (interactingPlayer.item.ID == Item.ItemID.GREASE_BOTTLE)
         {
-            IsOnFire = true;
+            NetworkIsOnFire = true;
             interactingPlayer.ClearItem();
         }
         else
@@ -302,8 +304,8 @@ public class StoveTop : InteractableItem
                 // player's hand.
                 Item tempStoveItem = interactingPlayer.item;
 
-                interactingPlayer.item = item;
-                item = tempStoveItem;
+                interactingPlayer.Networkitem = item;
+                Networkitem = tempStoveItem;
 
                 exitingItem = interactingPlayer.item;
                 enteringItem = tempStoveItem;
@@ -312,10 +314,10 @@ public class StoveTop : InteractableItem
             else if (interactingPlayer.item.ID == Item.ItemID.EMPTY)
             {
                 // Player picks up item from stove
-                interactingPlayer.item = item;
+                interactingPlayer.Networkitem = item;
                 exitingItem = item;
 
-                item = new Item(Item.ItemID.EMPTY);
+                Networkitem = new Item(Item.ItemID.EMPTY);
             }
         }
 
