@@ -89,9 +89,16 @@ public class NetworkManagerMK : NetworkManager
         }
     }
 
+    /// <summary>
+    /// Players stand still in a new scene; a round's Game lets them move after its countdown.
+    /// </summary>
     public override void OnServerSceneChanged(string sceneName)
     {
         base.OnServerSceneChanged(sceneName);
+        foreach (NetworkGamePlayer player in GamePlayers)
+        {
+            player.NetworkCanMove = false;
+        }
         Game game = FindObjectOfType<Game>();
         if (game != null)
         {

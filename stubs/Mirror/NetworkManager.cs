@@ -23,6 +23,8 @@ namespace Mirror
         public Transport transport;
         public GameObject playerPrefab;
         public List<GameObject> spawnPrefabs = new List<GameObject>();
+        /// <summary>Loaded when the host stops or the client stops, unless it is the active scene already.</summary>
+        [Scene] public string offlineScene;
 
         /// <summary>Sets singleton and keeps the object across scenes; a second manager destroys itself. Call base.Awake() when overriding.</summary>
         public virtual void Awake()
@@ -52,6 +54,12 @@ namespace Mirror
             if (!server) return;
             OnStopServer();
             NetworkServer.Shutdown();
+            LoadOfflineScene();
+        }
+
+        internal void LoadOfflineScene()
+        {
+            if (!string.IsNullOrEmpty(offlineScene) && SceneManager.GetActiveScene().name != offlineScene) SceneManager.LoadScene(offlineScene);
         }
 
         public void StartClient()

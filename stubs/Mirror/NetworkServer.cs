@@ -184,6 +184,7 @@ namespace Mirror
             if (m == null) return;
             if (t is object) m.OnClientDisconnect();
             m.OnStopClient();
+            if (!NetworkServer.active) m.LoadOfflineScene();
         }
 
         internal static void Reset()
