@@ -191,7 +191,7 @@ public static class Scenes
         GameObject g = Obj("DoughBall", null, typeof(Rigidbody), typeof(DoughBall));
         Add<SphereCollider>(g).radius = 0.3f;
         Set(g.GetComponent<DoughBall>(), "rb", g.GetComponent<Rigidbody>(), "UpForce", 3f, "maxOffset", 1f, "groundItemPrefab", GroundItemPrefab.GetComponent<GroundItem>(),
-            "doughMesh", Mesh("DoughMesh", g).gameObject, "checkRadius", 0.3f, "groundLayer", (LayerMask)1);
+            "doughMesh", Mesh("DoughMesh", g).gameObject, "checkRadius", 0.3f, "groundLayer", (LayerMask)(1 << 6));
         return g;
     }
 
@@ -381,6 +381,7 @@ public static class Scenes
     {
         GameObject floor = Obj("Floor", null);
         Box(floor, 30, 1, 30, -0.5f);
+        floor.layer = 6; // "Ground", the layer the dough ball checks (not its own)
         floor.SetActive(true);
         GameObject h = Obj("GameHandler", null, typeof(Game).Assembly.GetType(round));
         var game = h.GetComponent<Game>();

@@ -64,19 +64,18 @@ public class EffectManager : NetworkBehaviour
     [ClientRpc]
     public void DoVignetteScreenEffect(float intensity)
     {
-        if (vignetteController != null) vignetteController.ToggleVignetteEffect(intensity);
+        vignetteController.ToggleVignetteEffect(intensity);
     }
 
     [ClientRpc]
     public void DoWaterScreenEffect(float intensity)
     {
-        if (waterController != null) waterController.ToggleWaterEffect(intensity);
+        waterController.ToggleWaterEffect(intensity);
     }
 
     [ClientRpc]
     public void DoStunSound(bool play)
     {
-        if (stunSound == null) return;
         if (play) stunSound.Play();
         else stunSound.Stop();
     }

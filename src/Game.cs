@@ -26,6 +26,8 @@ public abstract class Game : NetworkBehaviour
         // the spawn point.
         player.gameObject.GetComponent<Rigidbody>().velocity *= 0; // Fixes a weird bug
         player.NetworkCanCollide = true;
+        // After the countdown the joiner may move at once; during it the countdown frees it.
+        player.NetworkCanMove = countDown <= 0.0f;
     }
 
     /// <summary>

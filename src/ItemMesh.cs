@@ -15,8 +15,8 @@ public class ItemMesh : MonoBehaviour
 
     public void SetTPMesh(bool on)
     {
-        if (tpMesh != null) tpMesh.SetActive(on);
-        if (fpMesh != null) fpMesh.SetActive(!on);
+        tpMesh.SetActive(on);
+        fpMesh.SetActive(!on);
     }
 
     /// <summary>
@@ -24,11 +24,9 @@ public class ItemMesh : MonoBehaviour
     /// </summary>
     public void UpdateItemMeshes(Item item)
     {
-        if (displayLevels == null) return;
         ItemData data = item.GetData();
-        int cutsToSpawn = data != null ? data.CutsToSpawn : 0;
-        int gone = item.DisplayLevel + (cutsToSpawn > 0 ? item.NumTimesCut / cutsToSpawn : 0);
+        int gone = item.DisplayLevel + (data.CutsToSpawn > 0 ? item.NumTimesCut / data.CutsToSpawn : 0);
         for (int i = 0; i < displayLevels.Length; i++)
-            if (displayLevels[i] != null) displayLevels[i].SetActive(i >= gone);
+            displayLevels[i].SetActive(i >= gone);
     }
 }

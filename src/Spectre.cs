@@ -286,7 +286,7 @@ public class Spectre : NetworkBehaviour
 		// if it was at the end of the list.
 		if(activeCameraNum == playerArrayPos)
         {
-			if(activeCameraNum >= Room.GamePlayers.Count - 1)
+			if(activeCameraNum >= Room.GamePlayers.Count)
 				activeCameraNum = -1;
 			if (activeCamera != null)
 				activeCamera.gameObject.SetActive(false);
