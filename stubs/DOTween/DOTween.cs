@@ -8,7 +8,7 @@ namespace DG.Tweening
 {
     public enum LoopType { Restart, Yoyo, Incremental }
     public enum Ease { Linear, InOutQuad, OutQuad }
-    public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
+    public enum RotateMode { Fast, WorldAxisAdd, LocalAxisAdd }
 
     public class Tween
     {
@@ -28,7 +28,7 @@ namespace DG.Tweening
     {
         static readonly List<Tween> tweens = new List<Tween>();
 
-        public static bool IsTweening(object targetOrId, bool alsoCheckIfIsPlaying = false) => tweens.Exists(t => Equals(t.target, targetOrId));
+        public static bool IsTweening(object targetOrId) => tweens.Exists(t => Equals(t.target, targetOrId));
 
         internal static Tweener Add(Component target, float duration, Action<bool> startup, Action<float, int> apply)
         {
@@ -75,16 +75,16 @@ namespace DG.Tweening
     public static class TweenSettingsExtensions
     {
         /// <summary>loops -1 repeats forever.</summary>
-        public static T SetLoops<T>(this T t, int loops, LoopType loopType = LoopType.Restart) where T : Tween { t.loops = loops; t.loopType = loopType; return t; }
+        public static T SetLoops<T>(this T t, int loops, LoopType loopType) where T : Tween { t.loops = loops; t.loopType = loopType; return t; }
         public static T SetEase<T>(this T t, Ease ease) where T : Tween { t.ease = ease; return t; }
         /// <summary>The end value is taken as a change from the start value.</summary>
-        public static T SetRelative<T>(this T t, bool isRelative = true) where T : Tween { t.relative = isRelative; return t; }
+        public static T SetRelative<T>(this T t) where T : Tween { t.relative = true; return t; }
     }
 
     public static class ShortcutExtensions
     {
         /// <summary>Kills the tweens of this component and of its transform.</summary>
-        public static int DOKill(this Component target, bool complete = false) => DOTween.Kill(target);
+        public static int DOKill(this Component target) => DOTween.Kill(target);
 
         public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration)
         {
@@ -101,8 +101,8 @@ namespace DG.Tweening
         }
 
         /// <summary>Fast turns by the shortest way (each angle within 180 degrees, unless relative);
-        /// FastBeyond360 by the full difference; the AxisAdd modes add the rotation on local or world axes.</summary>
-        public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
+        /// the AxisAdd modes add the rotation on local or world axes.</summary>
+        public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode)
         {
             Vector3 from = default, change = default;
             Quaternion fromQ = default;

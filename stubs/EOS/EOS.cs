@@ -6,12 +6,12 @@ using Epic.OnlineServices.Auth;
 
 namespace Epic.OnlineServices
 {
-    public enum ExternalCredentialType { Epic, SteamAppTicket, DiscordAccessToken, OpenidAccessToken, DeviceidAccessToken, AppleIdToken }
+    public enum ExternalCredentialType { DeviceidAccessToken }
 }
 
 namespace Epic.OnlineServices.Auth
 {
-    public enum LoginCredentialType { Password, ExchangeCode, PersistentAuth, DeviceCode, Developer, RefreshToken, AccountPortal, ExternalAuth }
+    public enum LoginCredentialType { ExternalAuth }
 }
 
 namespace EpicTransport

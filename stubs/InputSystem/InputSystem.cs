@@ -61,7 +61,7 @@ namespace UnityEngine.InputSystem
             : (p.ToLowerInvariant() is "leftbutton" or "rightbutton" ? "<Mouse>/" : "<Keyboard>/") + char.ToLowerInvariant(p[0]) + p.Substring(1);
     }
 
-    public enum InputActionPhase { Disabled, Waiting, Started, Performed, Canceled }
+    public enum InputActionPhase { Started, Performed, Canceled }
 
     public class InputBinding
     {
@@ -74,13 +74,9 @@ namespace UnityEngine.InputSystem
     {
         public struct CallbackContext
         {
-            internal CallbackContext(InputAction action, InputActionPhase phase) { this.action = action; this.phase = phase; }
-            public InputAction action { get; }
+            internal CallbackContext(InputActionPhase phase) { this.phase = phase; }
             public InputActionPhase phase { get; }
-            public bool started => phase == InputActionPhase.Started;
             public bool performed => phase == InputActionPhase.Performed;
-            public bool canceled => phase == InputActionPhase.Canceled;
-            public T ReadValue<T>() where T : struct => action.ReadValue<T>();
         }
 
         public struct CompositeSyntax
@@ -98,7 +94,7 @@ namespace UnityEngine.InputSystem
         readonly List<InputBinding> list = new List<InputBinding>();
         Vector2 last;
 
-        public InputAction(string name = null, string binding = null)
+        public InputAction(string name, string binding)
         {
             this.name = name;
             if (binding != null) AddBinding(binding);
@@ -136,7 +132,7 @@ namespace UnityEngine.InputSystem
         {
             if (!InputSystem.live.Remove(this) || last == Vector2.zero) return;
             last = Vector2.zero;
-            canceled?.Invoke(new CallbackContext(this, InputActionPhase.Canceled));
+            canceled?.Invoke(new CallbackContext(InputActionPhase.Canceled));
         }
 
         /// <summary>Vector2, or float (1 while a button is held, else 0); default while disabled.</summary>
@@ -180,9 +176,9 @@ namespace UnityEngine.InputSystem
             Vector2 old = last, now = Value();
             last = now;
             if (now == old) return;
-            if (now == Vector2.zero) { canceled?.Invoke(new CallbackContext(this, InputActionPhase.Canceled)); return; }
-            if (old == Vector2.zero) started?.Invoke(new CallbackContext(this, InputActionPhase.Started));
-            performed?.Invoke(new CallbackContext(this, InputActionPhase.Performed));
+            if (now == Vector2.zero) { canceled?.Invoke(new CallbackContext(InputActionPhase.Canceled)); return; }
+            if (old == Vector2.zero) started?.Invoke(new CallbackContext(InputActionPhase.Started));
+            performed?.Invoke(new CallbackContext(InputActionPhase.Performed));
         }
     }
 

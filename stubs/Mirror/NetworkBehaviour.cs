@@ -8,12 +8,11 @@ namespace Mirror
 {
     // Markers only: the methods are plain calls (the project's code holds its own server guards).
     [AttributeUsage(AttributeTargets.Field)] public class SyncVarAttribute : Attribute { public string hook; }
-    [AttributeUsage(AttributeTargets.Method)] public class CommandAttribute : Attribute { public bool requiresAuthority = true; }
-    [AttributeUsage(AttributeTargets.Method)] public class ClientRpcAttribute : Attribute { public bool includeOwner = true; }
+    [AttributeUsage(AttributeTargets.Method)] public class CommandAttribute : Attribute { }
+    [AttributeUsage(AttributeTargets.Method)] public class ClientRpcAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Method)] public class TargetRpcAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Method | AttributeTargets.Constructor)] public class ServerAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Method | AttributeTargets.Constructor)] public class ServerCallbackAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Constructor)] public class ClientAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public class SceneAttribute : Attribute { }
 
     /// <summary>
@@ -65,13 +64,11 @@ namespace Mirror
         ulong hookGuard;
 
         public NetworkIdentity netIdentity => GetComponentInParent<NetworkIdentity>();
-        public uint netId { get { NetworkIdentity id = netIdentity; return id != null ? id.netId : 0; } }
         public bool isServer => NetworkServer.active;
         public bool isClient => NetworkClient.active;
         public bool isClientOnly => isClient && !isServer;
         public bool isOwned { get { NetworkIdentity id = netIdentity; return id != null && id.isOwned; } }
         public bool isLocalPlayer { get { NetworkIdentity id = netIdentity; return id != null && id.isLocalPlayer; } }
-        public NetworkConnectionToClient connectionToClient { get { NetworkIdentity id = netIdentity; return id != null ? id.connectionToClient : null; } }
 
         public virtual void OnStartServer() { }
         public virtual void OnStopServer() { }

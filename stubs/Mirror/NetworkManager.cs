@@ -19,7 +19,6 @@ namespace Mirror
         public static NetworkManager singleton { get; internal set; }
 
         public string networkAddress = "localhost";
-        public int maxConnections = 100;
         public Transport transport;
         public GameObject playerPrefab;
         public List<GameObject> spawnPrefabs = new List<GameObject>();

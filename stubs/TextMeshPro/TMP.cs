@@ -10,7 +10,6 @@ namespace UnityEngine
     {
         public Vector3 center, size;
         public Bounds(Vector3 center, Vector3 size) { this.center = center; this.size = size; }
-        public Vector3 extents => size * 0.5f;
     }
 }
 
@@ -21,7 +20,6 @@ namespace TMPro
         [SerializeField] string m_text = "";
         [SerializeField] float m_fontSize = 36;
         public virtual string text { get => m_text; set => m_text = value ?? ""; }
-        public float fontSize { get => m_fontSize; set => m_fontSize = value; }
 
         /// <summary>Width = characters * fontSize * 0.5, height = fontSize (zero for empty text).</summary>
         public Bounds textBounds => m_text.Length == 0 ? new Bounds() :
@@ -36,8 +34,8 @@ namespace TMPro
     public class TMP_InputField : Selectable
     {
         [SerializeField] string m_Text = "";
-        public UnityEvent<string> onValueChanged { get; set; } = new UnityEvent<string>();
-        public UnityEvent<string> onEndEdit { get; set; } = new UnityEvent<string>();
+        public UnityEvent<string> onValueChanged { get; } = new UnityEvent<string>();
+        public UnityEvent<string> onEndEdit { get; } = new UnityEvent<string>();
 
         /// <summary>Setting a different text raises onValueChanged.</summary>
         public string text

@@ -42,7 +42,6 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public bool loop, mute;
-        public float volume = 1f;
         float startedAt = float.NaN;
         public bool isPlaying => !float.IsNaN(startedAt) && Time.time >= startedAt && (loop || clip == null || Time.time < startedAt + clip.length);
         public void Play() => startedAt = Time.time;
@@ -57,7 +56,6 @@ namespace UnityEngine
         public readonly List<string> triggers = new List<string>();
         public void SetTrigger(string name) => triggers.Add(name);
         public void SetFloat(string name, float value) => floats[name] = value;
-        public float GetFloat(string name) => floats.TryGetValue(name, out float v) ? v : 0f;
     }
 
     public class Renderer : Component
@@ -201,11 +199,9 @@ namespace UnityEngine
         public static void SetInt(string key, int value) => Values[key] = (long)value;
         public static void SetFloat(string key, float value) => Values[key] = (double)value;
         public static void SetString(string key, string value) => Values[key] = value;
-        public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out object v) && v is long l ? (int)l : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => Values.TryGetValue(key, out object v) && v is double d ? (float)d : defaultValue;
-        public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteAll() => Values.Clear();
+        public static int GetInt(string key) => Values.TryGetValue(key, out object v) && v is long l ? (int)l : 0;
+        public static float GetFloat(string key) => Values.TryGetValue(key, out object v) && v is double d ? (float)d : 0f;
+        public static string GetString(string key) => Values.TryGetValue(key, out object v) && v is string s ? s : "";
 
         public static void Save()
         {

@@ -10,11 +10,10 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public float mass = 1f;
-        public bool useGravity = true, isKinematic;
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
 
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        public void AddForce(Vector3 force, ForceMode mode)
         {
             switch (mode)
             {
@@ -25,7 +24,7 @@ namespace UnityEngine
             }
         }
 
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) =>
+        public void AddTorque(Vector3 torque, ForceMode mode) =>
             angularVelocity += mode == ForceMode.Impulse || mode == ForceMode.VelocityChange ? torque : torque * Time.fixedDeltaTime;
     }
 
@@ -88,18 +87,9 @@ namespace UnityEngine
         }
     }
 
-    public struct Ray
-    {
-        public Vector3 origin, direction;
-        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
-    }
-
     public struct RaycastHit
     {
         public Collider collider;
-        public float distance;
-        public Vector3 point;
-        public Transform transform => collider?.transform;
     }
 
     public static class Physics
@@ -110,27 +100,24 @@ namespace UnityEngine
             .SelectMany(g => g.GetComponents<Collider>()).Where(c => c.enabled);
 
         /// <summary>The nearest collider along the ray; a collider that contains the origin is not hit.</summary>
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = -1)
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default;
             direction = direction.normalized;
             float best = maxDistance;
-            foreach (Collider c in All(layerMask))
+            foreach (Collider c in All())
             {
                 if (c.isTrigger || c.Contains(origin) || !c.Hit(origin, direction, out float d) || d > best) continue;
                 best = d;
-                hitInfo = new RaycastHit { collider = c, distance = d, point = origin + direction * d };
+                hitInfo = new RaycastHit { collider = c };
             }
             return hitInfo.collider != null;
         }
 
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = -1) =>
-            Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
-
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1) =>
             All(layerMask).Where(c => c.Distance(position) <= radius).ToArray();
 
-        public static bool CheckSphere(Vector3 position, float radius, int layerMask = -1) => OverlapSphere(position, radius, layerMask).Length > 0;
+        public static bool CheckSphere(Vector3 position, float radius, int layerMask) => OverlapSphere(position, radius, layerMask).Length > 0;
 
         /// <summary>Each fixed step: trigger enter and exit messages, then particle bursts.</summary>
         internal static void Step()
@@ -184,8 +171,6 @@ namespace UnityEngine
             playingUntil = Time.time + duration;
             pending = true;
         }
-
-        public void Stop() { playingUntil = -1; pending = false; }
 
         internal void Burst()
         {

@@ -19,12 +19,11 @@ namespace UnityEngine.Networking
     {
         volatile bool done;
         public override bool isDone { get => done; internal set => done = value; }
-        public UnityWebRequest webRequest { get; internal set; }
     }
 
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+        public enum Result { InProgress, Success, ConnectionError, ProtocolError }
 
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
         readonly CancellationTokenSource cancel = new CancellationTokenSource();
@@ -41,7 +40,7 @@ namespace UnityEngine.Networking
         /// <summary>Starts the request; the operation's isDone turns true when it has an answer or failed.</summary>
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            var op = new UnityWebRequestAsyncOperation { webRequest = this };
+            var op = new UnityWebRequestAsyncOperation();
             Task.Run(async () =>
             {
                 try
