@@ -179,7 +179,7 @@ public static class Scenes
     static GameObject BuildLettuce()
     {
         GameObject g = Obj("Lettuce", null, typeof(Rigidbody), typeof(Animator), typeof(ParticleSystem), typeof(AudioSource), typeof(RandomSound), typeof(Lettuce));
-        Add<SphereCollider>(g).radius = 0.2f;
+        Add<SphereCollider>(g).radius = 0.25f;
         Set(g.GetComponent<RandomSound>(), "soundList", Resources.LoadAll<AudioClip>("Music/Battle"), "soundSource", g.GetComponent<AudioSource>());
         Set(g.GetComponent<Lettuce>(), "groundItemPrefab", GroundItemPrefab.GetComponent<GroundItem>(), "randomSound", g.GetComponent<RandomSound>(),
             "lettuceAnimator", g.GetComponent<Animator>(), "hitPartilces", g.GetComponent<ParticleSystem>(), "lettuceBody", g.GetComponent<Rigidbody>());
@@ -190,7 +190,7 @@ public static class Scenes
     {
         GameObject g = Obj("DoughBall", null, typeof(Rigidbody), typeof(DoughBall));
         Add<SphereCollider>(g).radius = 0.3f;
-        Set(g.GetComponent<DoughBall>(), "rb", g.GetComponent<Rigidbody>(), "UpForce", 3f, "maxOffset", 1f, "groundItemPrefab", GroundItemPrefab.GetComponent<GroundItem>(),
+        Set(g.GetComponent<DoughBall>(), "rb", g.GetComponent<Rigidbody>(), "UpForce", 3f, "maxOffset", 0.3f, "groundItemPrefab", GroundItemPrefab.GetComponent<GroundItem>(),
             "doughMesh", Mesh("DoughMesh", g).gameObject, "checkRadius", 0.3f, "groundLayer", (LayerMask)(1 << 6));
         return g;
     }
@@ -456,7 +456,7 @@ public static class Scenes
     /// <summary>A flat cutting board on the slot's right; cut pieces fly out on its far side (its right).</summary>
     static GameObject Board(string name, int slot, int owner, Game game)
     {
-        GameObject g = Place(Obj(name, null, typeof(CuttingBoard)), slot, 1.5f, 0.45f, -2.7f);
+        GameObject g = Place(Obj(name, null, typeof(CuttingBoard)), slot, 1.5f, 0.25f, -2.7f);
         Box(g, 0.8f, 0.1f, 0.8f);
         var board = g.GetComponent<CuttingBoard>();
         Set(board, "itemDisplay", Display("ItemDisplay", g), "groundItemPrefab", GroundItemPrefab.GetComponent<GroundItem>(), "PlayerOwnerNumber", owner, "game", game);

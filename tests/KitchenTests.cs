@@ -16,7 +16,6 @@ public class KitchenTests
     /// <summary>Puts the item in the host player's hands, as the server does.</summary>
     static void Give(Item.ItemID id) => Me.Networkitem = new Item(id);
     static int Count(Item.ItemID id) => Object.FindObjectsOfType<GroundItem>().Count(g => g.item.ID == id);
-    static void Hold(string key, float seconds) { InputSystem.Press(key); Engine.RunSeconds(seconds); InputSystem.Release(key); Engine.Tick(); }
     static T Part<T>(Component root, string name) where T : Component => root.GetComponentsInChildren<T>(true).First(c => c.name == name);
     static object Field(object o, string name) => o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
     static float Water(NetworkGamePlayer p) => ((Material)Field(p.playerCamera.GetComponent<ScreenWaterController>(), "waterMaterial")).GetFloat("_Intensity");
@@ -33,11 +32,20 @@ public class KitchenTests
         Assert.Equal(0, Count(RAW_BEEF));
         World.Use("Spatula0");
         Assert.Equal(SPATULA, me.item.ID);
+        Assert.Equal(1, Count(RAW_BEEF));
+        GroundItem[] before = Object.FindObjectsOfType<GroundItem>();
+        Scenes.Aim(me, me.playerCamera.transform.position + Vector3.forward);
+        World.Tap("q");
+        Engine.RunSeconds(1);
+        GroundItem thrown = Object.FindObjectsOfType<GroundItem>().Except(before).Single();
+        Assert.InRange(thrown.transform.position.z - me.transform.position.z, 3, 4.5f); // landed a few units ahead
+        World.Use("RAW_BEEF");
+        Scenes.Aim(me, me.playerCamera.transform.position + Vector3.forward);
+        World.Hold("w", 3.3f);
+        World.Tap("q");
+        Engine.RunSeconds(3);
         GroundItem beef = Scenes.Find<GroundItem>("RAW_BEEF");
-        Assert.NotEqual(Vector3.zero, beef.GetComponent<Rigidbody>().velocity);
-        beef.transform.position = new Vector3(4, -30, 4);
-        Engine.Tick();
-        Assert.Equal(Scenes.Find("CentreSpawn").transform.position, beef.transform.position);
+        Assert.True(Vector3.Distance(Scenes.Find("CentreSpawn").transform.position, beef.transform.position) < 0.3f); // fell off and was put back
         GroundItem extra = Object.FindObjectsOfType<GroundItem>().First(g => g.item.Spins);
         Assert.True(DOTween.IsTweening(extra.GetComponentInChildren<ItemDisplay>().transform));
         Assert.False(DOTween.IsTweening(beef.GetComponentInChildren<ItemDisplay>().transform));
@@ -262,27 +270,16 @@ public class KitchenTests
     }
 
     [Fact]
-    public void AKneadedDoughBallEightSlicesAndPouredCinnamonMakeARawPie()
+    public void CinnamonPouredForTwelveSecondsMakesARawPie()
     {
         NetworkGamePlayer me = Play<Classic_Pie>("Classic_Pie");
         var pie = Scenes.Find<ApplePie>("ApplePie");
-        Scenes.Aim(me, "DoughBall");
-        for (int punch = 0; punch < 20; punch++) World.Tap("leftButton");
-        Assert.Null(Object.FindObjectOfType<DoughBall>());
-        World.Use("DOUGHBALL");
-        World.Use("ApplePie");
-        Assert.Equal(ApplePie.Status.DOUGH, pie.CurrentStatus);
-        for (int slice = 1; slice <= 8; slice++)
-        {
-            Assert.Equal(ApplePie.Status.DOUGH, pie.CurrentStatus);
-            Give(APPLE_SLICE);
-            World.Use("ApplePie");
-        }
-        Assert.Equal(ApplePie.Status.APPLES, pie.CurrentStatus);
+        pie.NetworkCurrentStatus = ApplePie.Status.APPLES;
+        Scenes.Aim(me, "ApplePie");
         Give(CINCAN);
-        Hold("e", 11.5f);
+        World.Hold("e", 11.5f);
         Assert.Equal(ApplePie.Status.APPLES, pie.CurrentStatus);
-        Hold("e", 0.6f);
+        World.Hold("e", 0.6f);
         Assert.Equal(ApplePie.Status.FILLAMENT, pie.CurrentStatus);
         Assert.Equal(EMPTY, me.item.ID);
         World.Use("ApplePie");
@@ -317,18 +314,16 @@ public class KitchenTests
     [Fact]
     public void AnOnionGrenadeInTheAirWaitsForContact()
     {
-        World.Host();
-        NetworkServer.AddConnection();
-        NetworkGamePlayer near = Scenes.Player(1);
-        near.transform.position = new Vector3(2, 0, 1);
+        NetworkGamePlayer me = Play<Teams_Soup>("Teams_Soup");
+        Scenes.Aim(me, me.playerCamera.transform.position + Vector3.forward);
         Give(ONION_GRENADE);
         World.Tap("q");
-        Engine.RunSeconds(4);
-        Assert.False(near.EM.HasEffectOfType(Effect.EffectType.TEARS));
-        near.transform.position = new Vector3(0, 0, 1.2f);
-        Engine.Tick();
-        Assert.True(near.EM.HasEffectOfType(Effect.EffectType.TEARS));
-        Assert.NotNull(Object.FindObjectOfType<OnionGrenade>());
+        var burst = Object.FindObjectOfType<OnionGrenade>().GetComponentInChildren<ParticleSystem>();
+        Engine.RunSeconds(0.3f);
+        Assert.False(burst.isPlaying);
+        Engine.RunSeconds(0.5f);
+        Assert.True(burst.isPlaying);
+        Assert.True(burst.transform.position.z > me.transform.position.z + 2);
     }
 
     // ---- 23 player ----
@@ -352,16 +347,16 @@ public class KitchenTests
         pie.NetworkCurrentStatus = ApplePie.Status.APPLES;
         Give(CINCAN);
         Scenes.Aim(me, "ApplePie");
-        Hold("e", 1);
+        World.Hold("e", 1);
         Assert.Equal(1, pie.Networkfillament, 1);
         Give(SPATULA);
         World.Tap("q");
         Assert.Equal(EMPTY, me.item.ID);
-        Assert.Equal(me.playerCamera.transform.forward * 5, Scenes.Find<Rigidbody>("SPATULA").velocity);
+        Assert.Equal(me.playerCamera.transform.forward.x * 5, Scenes.Find<Rigidbody>("SPATULA").velocity.x, 3);
         World.Tap("escape");
         Assert.True(Scenes.Find("GameMenu").activeSelf);
         Vector3 at = me.transform.position;
-        Hold("w", 0.5f);
+        World.Hold("w", 0.5f);
         Assert.Equal(at, me.transform.position);
         Scenes.Find<Button>("Resume").Press();
         Assert.False(Scenes.Find("GameMenu").activeSelf);
@@ -370,7 +365,7 @@ public class KitchenTests
         Assert.Equal("Chef: " + me.Score, Scenes.Find<TMPro.TMP_Text>("PlayerListText").text);
         InputSystem.Release("tab");
         Assert.False(Scenes.Find("PlayerListPanel").activeSelf);
-        Hold("w", 0.5f);
+        World.Hold("w", 0.5f);
         Assert.Equal(2.5f, Vector3.Distance(at, me.transform.position), 2);
     }
 
@@ -386,12 +381,12 @@ public class KitchenTests
         Assert.Equal(0.25f, Water(me));
         em.AddEffect(new DrunkEffect(em, 5));
         Vector3 at = me.transform.position;
-        Hold("w", 0.5f);
+        World.Hold("w", 0.5f);
         Assert.Equal(at.z - 2.5f, me.transform.position.z, 2);
         em.AddEffect(new StunEffect(em, 1));
         Assert.True(me.GetComponent<AudioSource>().isPlaying);
         at = me.transform.position;
-        Hold("w", 0.5f);
+        World.Hold("w", 0.5f);
         World.Tap("leftButton");
         Assert.Equal(at, me.transform.position);
         Assert.Empty(me.GetNetworkAnimator().animator.triggers);
@@ -486,9 +481,9 @@ public class KitchenTests
         World.Tap("rightButton");
         Assert.Equal(-1, s.activeCameraNum);
         Vector3 at = s.transform.position;
-        Hold("space", 1);
-        Hold("leftCtrl", 0.4f);
-        Hold("w", 1);
+        World.Hold("space", 1);
+        World.Hold("leftCtrl", 0.4f);
+        World.Hold("w", 1);
         Assert.Equal(at + new Vector3(0, 3, 5), s.transform.position);
         InputSystem.MoveMouse(new Vector2(100, 0));
         Engine.Tick();

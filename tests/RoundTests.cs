@@ -132,22 +132,23 @@ public class RoundTests
         NetworkGamePlayer me = World.Host();
         World.Round<Classic_Pie>("Classic_Pie");
         Scenes.Aim(me, "DoughBall");
-        for (int i = 0; i < 20; i++) World.Tap("leftButton");
-        Assert.Equal(1000, me.Score); // 50 a punch on the ground
+        World.Hold("w", 0.3f);
+        for (int i = 0; i < 20; i++) { World.Use("DoughBall", "leftButton"); Engine.RunSeconds(i == 0 ? 0.2f : 1); }
+        Assert.Equal(1050, me.Score); // 50 a punch on the ground, 100 for the second while it was up
         World.Use("DOUGHBALL");
         World.Use("ApplePie");
-        Assert.Equal(1500, me.Score);
+        Assert.Equal(1550, me.Score);
         World.Use("KITCHEN_KNIFE");
-        World.Use("ItemSpawn1", "q");
+        World.Use("Oven0", "q"); // the knife is put down on (or at) the oven
         World.Use("APPLE");
         World.Use("CuttingBoard0");
         World.Use("KITCHEN_KNIFE");
         Scenes.Aim(me, "CuttingBoard0");
         for (int i = 0; i < 16; i++) World.Tap("leftButton");
-        Assert.Equal(2300, me.Score);
-        World.Use("ItemSpawn1", "q");
+        Assert.Equal(2350, me.Score);
+        World.Use("ItemSpawn0", "q");
         for (int i = 0; i < 8; i++) { World.Use("APPLE_SLICE"); World.Use("ApplePie"); }
-        Assert.Equal(3100, me.Score);
+        Assert.Equal(3150, me.Score);
         World.Use("CINCAN");
         Scenes.Aim(me, "ApplePie");
         InputSystem.Press("e");
@@ -158,6 +159,8 @@ public class RoundTests
         Engine.RunSeconds(20.5f);
         World.Tap("e");
         int score = me.Score;
+        Scenes.Aim(me, "Customer");
+        World.Hold("w", 0.2f);
         World.Use("Customer");
         Assert.Equal(score + 1000, me.Score);
         Assert.Equal("Winner <br>Chef<br> Return to menu in: 10", Top(me));
@@ -203,19 +206,31 @@ public class RoundTests
 
     // ---- the rules they rest on ----
 
+    [Fact]
+    public void APlayerWhoWalksOffTheFloorFallsBackToItsSpawn()
+    {
+        NetworkGamePlayer me = World.Host();
+        World.Round<Teams_Soup>("Teams_Soup");
+        InputSystem.Press("w");
+        Engine.RunSeconds(4);
+        InputSystem.Release("w");
+        Assert.True(me.transform.position.y < -0.5f);
+        Engine.RunSeconds(2);
+        Assert.Equal(Spawn(0), me.transform.position);
+    }
+
     [Theory]
-    [InlineData(-24f, 0f, false)]
-    [InlineData(41f, 0f, true)]
-    [InlineData(41f, -3f, false)]
-    public void APlayerOutOfBoundsGoesBackToItsOwnSpawn(float y, float fall, bool back)
+    [InlineData(0f, true)]
+    [InlineData(-3f, false)]
+    public void APlayerStuckHighUpGoesBackToItsOwnSpawn(float fall, bool back)
     {
         World.Host();
         NetworkGamePlayer guest = Join();
         World.Round<Teams_Soup>("Teams_Soup");
-        guest.transform.position = new Vector3(2, y, 2);
+        guest.transform.position = new Vector3(2, 41, 2);
         guest.GetComponent<Rigidbody>().velocity = new Vector3(0, fall, 0);
         Engine.Tick();
-        Assert.Equal(back ? Spawn(1) : new Vector3(2, y, 2), guest.transform.position);
+        Assert.Equal(back, guest.transform.position == Spawn(1));
     }
 
     [Theory]

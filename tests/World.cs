@@ -45,6 +45,9 @@ static class World
         Engine.Tick();
     }
 
+    /// <summary>A key or button held for that long, then released.</summary>
+    public static void Hold(string key, float seconds) { InputSystem.Press(key); Engine.RunSeconds(seconds); InputSystem.Release(key); Engine.Tick(); }
+
     /// <summary>The local player turns to the named object and taps a control at it.</summary>
     public static void Use(string target, string control = "e")
     {

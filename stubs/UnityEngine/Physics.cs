@@ -1,6 +1,7 @@
 // Stand-in for Unity's physics and particles, written for this project: box and sphere colliders
-// for ray and overlap queries and trigger messages; rigid bodies keep velocity and forces but
-// nothing moves by itself. Not Unity's code.
+// for ray and overlap queries and trigger messages; rigid bodies fall under gravity and move by
+// their velocity until a solid collider stops them (no bounce, slide, friction or rotation).
+// Not Unity's code.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -94,6 +95,7 @@ namespace UnityEngine
 
     public static class Physics
     {
+        static readonly Vector3 gravity = new Vector3(0, -9.81f, 0);
         static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
 
         static IEnumerable<Collider> All(int layerMask = -1) => Engine.LiveObjects().Where(g => g.activeInHierarchy && (layerMask & (1 << g.layer)) != 0)
@@ -119,9 +121,10 @@ namespace UnityEngine
 
         public static bool CheckSphere(Vector3 position, float radius, int layerMask) => OverlapSphere(position, radius, layerMask).Length > 0;
 
-        /// <summary>Each fixed step: trigger enter and exit messages, then particle bursts.</summary>
+        /// <summary>Each fixed step: bodies move, then trigger enter and exit messages, then particle bursts.</summary>
         internal static void Step()
         {
+            Move(All().ToList());
             var colliders = All().ToList();
             var now = new HashSet<(Collider, Collider)>();
             foreach (Collider trigger in colliders.Where(c => c.isTrigger))
@@ -134,12 +137,35 @@ namespace UnityEngine
                 ps.Burst();
         }
 
-        static bool Overlaps(Collider a, Collider b)
+        /// <summary>
+        /// Each body falls under gravity and moves by its velocity. A move that would take one of its
+        /// colliders into a solid collider of another object, which it did not overlap before, does not
+        /// happen and the velocity becomes zero.
+        /// </summary>
+        static void Move(List<Collider> colliders)
         {
-            if (a is SphereCollider sa) return b.Distance(sa.Center) <= sa.Radius;
-            if (b is SphereCollider sb) return a.Distance(sb.Center) <= sb.Radius;
+            foreach (Rigidbody body in Engine.LiveObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<Rigidbody>()).ToList())
+            {
+                body.velocity += gravity * Time.fixedDeltaTime;
+                var own = colliders.Where(c => c.attachedRigidbody == body).ToList();
+                var solid = colliders.Where(c => !c.isTrigger && c.attachedRigidbody != body).ToList();
+                var before = solid.Where(s => own.Any(o => Overlaps(o, s, 1e-3f))).ToList();
+                Vector3 from = body.transform.position;
+                body.transform.position = from + body.velocity * Time.fixedDeltaTime;
+                if (!solid.Any(s => !before.Contains(s) && own.Any(o => Overlaps(o, s, 1e-3f)))) continue;
+                body.transform.position = from;
+                body.velocity = Vector3.zero;
+            }
+        }
+
+        /// <summary>Whether the shapes overlap by more than depth (touching counts with depth 0).</summary>
+        static bool Overlaps(Collider a, Collider b, float depth = 0)
+        {
+            if (a is SphereCollider sa) return b.Distance(sa.Center) <= sa.Radius - depth;
+            if (b is SphereCollider sb) return a.Distance(sb.Center) <= sb.Radius - depth;
             BoxCollider ba = (BoxCollider)a, bb = (BoxCollider)b;
-            return ba.Min.x <= bb.Max.x && bb.Min.x <= ba.Max.x && ba.Min.y <= bb.Max.y && bb.Min.y <= ba.Max.y && ba.Min.z <= bb.Max.z && bb.Min.z <= ba.Max.z;
+            return ba.Min.x + depth <= bb.Max.x && bb.Min.x + depth <= ba.Max.x && ba.Min.y + depth <= bb.Max.y && bb.Min.y + depth <= ba.Max.y
+                && ba.Min.z + depth <= bb.Max.z && bb.Min.z + depth <= ba.Max.z;
         }
 
         static void Notify(Collider self, Collider other, string message)
