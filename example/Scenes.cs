@@ -235,8 +235,10 @@ public static class Scenes
         Btn("QuitGame", menu, quit, "QuitGame");
         GameObject model = Obj("ThirdPersonModel", p, typeof(MeshRenderer), typeof(Animator));
         p.GetComponent<NetworkAnimator>().animator = model.GetComponent<Animator>();
+        ItemDisplay held = Display("HeldItem", hud);
+        Set(held, "useInitValue", true);
         Set(player, "playerCamera", cam.GetComponent<Camera>(), "topText", Text("TopText", hud), "displayText", Text("DisplayText", hud),
-            "gameMenu", menu, "playerListPanel", list, "playerListText", Text("PlayerListText", list), "heldItemDisplay", Display("HeldItem", hud),
+            "gameMenu", menu, "playerListPanel", list, "playerListText", Text("PlayerListText", list), "heldItemDisplay", held,
             "thirdPersonModel", model, "playerCollider", body, "networkAnimator", p.GetComponent<NetworkAnimator>(),
             "groundItemPrefab", GroundItemPrefab.GetComponent<GroundItem>(), "onionGrenadePrefab", OnionPrefab.GetComponent<OnionGrenade>());
         Set(p.GetComponent<EffectManager>(), "vignetteController", cam.GetComponent<ScreenVignetteController>(),
@@ -305,7 +307,8 @@ public static class Scenes
 
     /// <summary>
     /// Canvas with MainMenu: ChooseNamePage (PlayerName, Continue), LandingPage (HostLAN, HostEOS,
-    /// JoinLobby, Options, Mute, QuitGame), JoinLobbyPage (IpAddress, Join, Back), OptionsPage; VersionText.
+    /// JoinLobby, Options, Mute, QuitGame), JoinLobbyPage (IpAddress, Join, Back), OptionsPage;
+    /// VersionBackground behind VersionText, sized to it by NameTextHandler.
     /// </summary>
     static void MainMenu()
     {
@@ -327,11 +330,15 @@ public static class Scenes
 
         Btn("HostLAN", landing, menu.HostLANLobby);
         Btn("HostEOS", landing, menu.HostEOSLobby);
-        Btn("JoinLobby", landing, () => { landing.SetActive(false); join.SetActive(true); });
+        Btn("JoinLobby", landing, () => { menu.DisableStuffForNewGame(); join.SetActive(true); });
         Btn("Options", landing, menu.MainToOptionsMenu);
         Image mute = Add<Image>(Btn("Mute", landing, () => { musicHandler.muteMusic(); menu.SetMuteImage(); }).gameObject);
         Btn("QuitGame", landing, canvas.GetComponent<Quit>().QuitGame);
-        Set(menu, "landingPagePanel", landing, "chooseNamePagePanel", naming, "optionsMenuPanel", options, "versionText", Text("VersionText", canvas), "muteButtonImage", mute);
+        var versionBackground = new GameObject("VersionBackground", typeof(RectTransform), typeof(Image));
+        versionBackground.transform.SetParent(canvas.transform, false);
+        TMP_Text version = Text("VersionText", canvas);
+        Set(Add<NameTextHandler>(version.gameObject), "nameText", version, "backgroundImage", versionBackground.transform);
+        Set(menu, "landingPagePanel", landing, "chooseNamePagePanel", naming, "optionsMenuPanel", options, "versionText", version, "muteButtonImage", mute);
 
         var joinMenu = Add<JoinLobbyMenu>(join);
         Set(joinMenu, "landingPagePanel", landing, "ipAddressField", Field("IpAddress", join), "joinButton", Btn("Join", join, joinMenu.JoinLobby),
@@ -372,10 +379,12 @@ public static class Scenes
 
     /// <summary>
     /// A kitchen: Floor, GameHandler (the round's Game with Spawn0-3, CentreSpawn, ItemSpawn0-3),
-    /// Music, Customer, and the round's stations: taco round Stove0-3 (with Spatula0-3), CuttingBoard,
-    /// Taco, CheeseGrater; pie round Oven0-3, CuttingBoard0-3, ApplePie.
+    /// Music, Customer, BeerBox (InfiniteBox: BEER), BreadLoaf (PlaceableItem: BREADLOAF), and the round's
+    /// stations: taco round Stove0-3 (with Spatula0-3), CuttingBoard, Taco, CheeseGrater; pie round
+    /// Oven0-3, CuttingBoard0-3, ApplePie.
     /// Seen from slot 0: centre items at (0, 0.5, 0), stove/oven at left (-1.5, -2.7), cutting board
-    /// at right (1.5, -2.7), taco/pie at (-0.9, -0.9), grater at (0.9, -0.9), customer behind (0, -4.3).
+    /// at right (1.5, -2.7), taco/pie at (-0.9, -0.9), grater at (0.9, -0.9), customer behind (0, -4.3)
+    /// with the beer box at its left (-1.2, -4.3) and the bread loaf at its right (1.2, -4.3).
     /// </summary>
     static void Kitchen(string round)
     {
@@ -397,7 +406,12 @@ public static class Scenes
         Box(customer, 0.8f, 2, 0.8f, 1);
         Set(customer.GetComponent<Customer>(), "game", game);
         customer.SetActive(true);
-        var roots = new List<GameObject>();
+        GameObject beerBox = Place(Obj("BeerBox", null, typeof(InfiniteBox)), 0, -1.2f, 0.5f, -4.3f), loaf = Place(Obj("BreadLoaf", null, typeof(PlaceableItem)), 0, 1.2f, 0.5f, -4.3f);
+        Box(beerBox, 0.8f, 0.8f, 0.8f);
+        Box(loaf, 0.6f, 0.4f, 0.4f);
+        Set(beerBox.GetComponent<InfiniteBox>(), "toSpawn", Item.ItemID.BEER);
+        Set(loaf.GetComponent<PlaceableItem>(), "toGive", Item.ItemID.BREADLOAF);
+        var roots = new List<GameObject> { beerBox, loaf };
         if (round == "Classic_Taco")
         {
             for (int i = 0; i < 4; i++) roots.Add(Stove(i, game));
@@ -453,13 +467,15 @@ public static class Scenes
         return g;
     }
 
-    /// <summary>A flat cutting board on the slot's right; cut pieces fly out on its far side (its right).</summary>
+    /// <summary>A flat cutting board on the slot's right with its cut sounds; cut pieces fly out on its far side (its right).</summary>
     static GameObject Board(string name, int slot, int owner, Game game)
     {
-        GameObject g = Place(Obj(name, null, typeof(CuttingBoard)), slot, 1.5f, 0.45f, -2.7f);
+        GameObject g = Place(Obj(name, null, typeof(AudioSource), typeof(RandomSound), typeof(CuttingBoard)), slot, 1.5f, 0.45f, -2.7f);
         Box(g, 0.8f, 0.1f, 0.8f);
         var board = g.GetComponent<CuttingBoard>();
-        Set(board, "itemDisplay", Display("ItemDisplay", g), "groundItemPrefab", GroundItemPrefab.GetComponent<GroundItem>(), "PlayerOwnerNumber", owner, "game", game);
+        Set(g.GetComponent<RandomSound>(), "soundList", Resources.LoadAll<AudioClip>("Music/Battle"), "soundSource", g.GetComponent<AudioSource>());
+        Set(board, "itemDisplay", Display("ItemDisplay", g), "groundItemPrefab", GroundItemPrefab.GetComponent<GroundItem>(), "PlayerOwnerNumber", owner, "game", game,
+            "randomSound", g.GetComponent<RandomSound>());
         return g;
     }
 }

@@ -189,7 +189,7 @@ public class Classic_Pie : Game
                     threateningThePlayer.NetworkScore = threateningThePlayer.Score + 100;
                 }
 
-                // ENTER and Exit change who gets the "Defend your oven!" hint, so every player's
+                // Enter and Exit change who gets the "Defend your oven!" hint, so every player's
                 // hint is refreshed.
                 if (oEvent.EventType == OvenEvent.Type.Enter)
                 {

@@ -191,7 +191,7 @@ public class Classic_Taco : Game
                     threateningThePlayer.NetworkScore = threateningThePlayer.Score + 100;
                 }
 
-                // ENTER, Exit and NEEDFLIP each return after refreshing the hints, because all of
+                // Enter, Exit and NEEDFLIP each return after refreshing the hints, because all of
                 // them change the owner's "Defend" or "Flip" hint.
                 if (sEvent.EventType == StoveEvent.Type.Enter)
                 {

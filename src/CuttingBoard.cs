@@ -11,6 +11,7 @@ public class CuttingBoard : InteractableItem
 {
     [SerializeField] private ItemDisplay itemDisplay;
     [SerializeField] private GroundItem groundItemPrefab;
+    [SerializeField] private RandomSound randomSound;
 
     [SyncVar(hook = nameof(HandleItemChange))]
     private Item item;
@@ -158,6 +159,7 @@ public class CuttingBoard : InteractableItem
     [ClientRpc]
     private void playCutSound()
     {
+        randomSound.PlaySound();
     }
     
     [ClientRpc]

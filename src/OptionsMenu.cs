@@ -243,9 +243,8 @@ public class OptionsMenu : MonoBehaviour
     public void ClearUnsavedBindings()
     {
         playerControls.LoadBindingOverridesFromJson(PlayerPrefs.GetString("Rebinds"));
-        // Unlike Start, a missing key gives 0 here rather than 3, and the slider clamps it to its
-        // range.
-        senSlider.value = PlayerPrefs.GetFloat("Sensitivity");
+        // As in Start, a missing (or 0) sensitivity falls back to 3.
+        senSlider.value = PlayerPrefs.GetFloat("Sensitivity") != 0 ? PlayerPrefs.GetFloat("Sensitivity") : 3;
         ChangeSensText(senSlider.value);
         completeRebind();
         optionsPanel.SetActive(false);

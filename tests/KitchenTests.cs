@@ -44,23 +44,16 @@ public class KitchenTests
     }
 
     [Theory]
-    [InlineData(false)]
-    [InlineData(true)]
-    public void APlaceableItemGivesOnceAndAnInfiniteBoxEveryTime(bool infinite)
+    [InlineData("BreadLoaf", BREADLOAF, false)]
+    [InlineData("BeerBox", BEER, true)]
+    public void APlaceableItemGivesOnceAndAnInfiniteBoxEveryTime(string name, Item.ItemID id, bool infinite)
     {
-        NetworkGamePlayer me = World.Host();
-        var box = new GameObject("Box");
-        box.SetActive(false);
-        box.transform.position = new Vector3(0, 1.6f, 2);
-        box.AddComponent<BoxCollider>();
-        if (infinite) Engine.Set(box.AddComponent<InfiniteBox>(), "toSpawn", BEER);
-        else Engine.Set(box.AddComponent<PlaceableItem>(), "toGive", BEER);
-        box.SetActive(true);
-        Scenes.Aim(me, box.transform.position);
+        NetworkGamePlayer me = Play<Teams_Soup>("Teams_Soup");
+        GameObject box = Scenes.Find(name);
+        World.Use(name);
         World.Tap("e");
-        World.Tap("e");
-        Assert.Equal(BEER, me.item.ID);
-        Assert.Equal(infinite ? 1 : 0, Count(BEER));
+        Assert.Equal(id, me.item.ID);
+        Assert.Equal(infinite ? 1 : 0, Count(id));
         Assert.Equal(infinite, box != null);
     }
 
@@ -79,6 +72,7 @@ public class KitchenTests
         World.Use("CuttingBoard0");
         Give(KITCHEN_KNIFE);
         World.Use("CuttingBoard0", "leftButton");
+        Assert.True(board.GetComponent<AudioSource>().isPlaying);
         Assert.Equal(0, Count(APPLE_SLICE));
         World.Use("CuttingBoard0", "leftButton");
         Assert.Equal(1, Count(APPLE_SLICE));
@@ -94,7 +88,7 @@ public class KitchenTests
     {
         NetworkGamePlayer me = Play<Classic_Taco>("Classic_Taco");
         var board = Scenes.Find<CuttingBoard>("CuttingBoard");
-        Give(BREADLOAF);
+        World.Use("BreadLoaf");
         World.Use("CuttingBoard");
         World.Tap("leftButton");
         Assert.Equal(BREADLOAF, board.Networkitem.ID);
@@ -528,21 +522,15 @@ public class KitchenTests
     [Fact]
     public void AnItemDisplayShowsTheItemsIconOrTheEmptyOne()
     {
-        string images = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources", "Images");
-        string icon = System.IO.Path.Combine(images, "raw_beef.png");
-        System.IO.File.Copy(System.IO.Path.Combine(images, "item-empty.png"), icon, true);
-        try
-        {
-            NetworkGamePlayer me = Play<Classic_Taco>("Classic_Taco");
-            Image held = Part<Image>(me, "HeldItem");
-            World.Use("RAW_BEEF");
-            Assert.Equal(RAW_BEEF, held.GetComponent<ItemDisplay>().currentItem.ID);
-            Assert.Equal("raw_beef", held.sprite.name);
-            World.Use("Stove0");
-            Assert.Equal("item-empty", held.sprite.name);
-            Assert.Equal("raw_beef", Part<Image>(Scenes.Find<StoveTop>("Stove0"), "ItemDisplay").sprite.name);
-        }
-        finally { System.IO.File.Delete(icon); }
+        NetworkGamePlayer me = Play<Classic_Taco>("Classic_Taco");
+        Image held = Part<Image>(me, "HeldItem");
+        Assert.Equal("empty", held.sprite.name);
+        World.Use("RAW_BEEF");
+        Assert.Equal(RAW_BEEF, held.GetComponent<ItemDisplay>().currentItem.ID);
+        Assert.Equal("raw_beef", held.sprite.name);
+        World.Use("Stove0");
+        Assert.Equal("empty", held.sprite.name);
+        Assert.Equal("raw_beef", Part<Image>(Scenes.Find<StoveTop>("Stove0"), "ItemDisplay").sprite.name);
     }
 
     [Fact]

@@ -61,10 +61,7 @@ public class MenuTests
 
         public Lobby(Dictionary<string, string> lobbies)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = World.FreePort();
             Environment.SetEnvironmentVariable("WEB_HOST_MAP", "lobby-service.example=127.0.0.1:" + port);
             if (lobbies == null) return;
             var bin = new DirectoryInfo(AppContext.BaseDirectory); // tests/bin/<Config>/net10.0/
@@ -116,8 +113,8 @@ public class MenuTests
         MainMenu menu = Scenes.Find<MainMenu>("Canvas");
         menu.OptionsToMainMenu();
         Assert.True(Open("LandingPage") && !Open("OptionsPage"));
-        menu.DisableStuffForNewGame();
-        Assert.False(Open("LandingPage") || Open("ChooseNamePage"));
+        Press("JoinLobby");
+        Assert.True(Open("JoinLobbyPage") && !Open("LandingPage") && !Open("ChooseNamePage"));
         menu.EnableMenuStuff();
         Assert.Equal("unmute", Scenes.Find<Image>("Mute").sprite.name);
         Press("Mute");
@@ -134,6 +131,7 @@ public class MenuTests
         Assert.Equal("Nadia", NetworkManagerMK.DisplayName);
         Assert.False(EOSManager.Initialized);
         Press("Continue");
+        Engine.RunSeconds(1);
         Assert.True(EOSManager.Initialized);
         Assert.Equal("Nadia", EOSManager.DisplayName);
         Restart();
@@ -149,7 +147,7 @@ public class MenuTests
         Assert.False(Open("LandingPage"));
         using (var guest = new TcpClient())
         {
-            guest.Connect(IPAddress.Loopback, 7777);
+            guest.Connect(IPAddress.Loopback, Scenes.Room.GetComponent<TelepathyTransport>().port);
             Assert.True(Until(() => Scenes.Room.GamePlayers.Count == 2));
             Assert.NotNull(Scenes.Player(1));
             InputSystem.Press("tab");
@@ -162,17 +160,16 @@ public class MenuTests
         Assert.True(Until(() => Scenes.Room.GamePlayers.Count == 1));
     }
 
-    [Fact] // Job 5: refused while the sign-in still runs (instant here: pressed before it), hosts after
+    [Fact] // Job 5: refused while the sign-in still runs (a second after Continue), hosts after
     public void EosHostingIsRefusedBeforeSignInAndWorksAfter()
     {
-        World.Load();
+        Named();
         var log = new List<string>();
         Application.logMessageReceived += (message, stack, type) => log.Add(message);
-        Scenes.Find<MainMenu>("Canvas").HostEOSLobby();
+        Press("HostEOS");
         Assert.Contains("Please wait for the EOSManager to initialize", log);
         Assert.False(NetworkServer.active);
-        Type("PlayerName", "Chef");
-        Press("Continue");
+        Engine.RunSeconds(1);
         Press("HostEOS");
         Engine.Tick();
         Assert.True(NetworkServer.active);
@@ -185,13 +182,12 @@ public class MenuTests
     [Fact] // Job 6: a code the lobby does not know is an address: "localhost" reaches a second copy (a plain listener)
     public void JoiningByLocalhostGoesTheDirectWayAndClosesTheMenuOnConnect()
     {
-        var peer = new TcpListener(IPAddress.Loopback, 7777);
-        peer.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
         using var lobby = new Lobby(new Dictionary<string, string>());
+        Named();
+        var peer = new TcpListener(IPAddress.Loopback, Scenes.Room.GetComponent<TelepathyTransport>().port);
         peer.Start();
         try
         {
-            Named();
             Press("JoinLobby");
             Assert.Equal("localhost", Scenes.Find<TMP_InputField>("IpAddress").text);
             Press("Join");
@@ -289,7 +285,7 @@ public class MenuTests
         Assert.StartsWith("battle", sound.clip.name);
     }
 
-    [Fact] // Job 9: menu camera turns, name tag fits, screenshot written, quit and leave
+    [Fact] // Job 9: menu camera turns, the version's background fits it, screenshot written, quit and leave
     public void MenuCameraTurnsNameTagsFitScreenshotsAreWrittenAndQuitLeaves()
     {
         Named();
@@ -298,17 +294,8 @@ public class MenuTests
         Engine.RunSeconds(2);
         Assert.Equal(start + 10, camera.eulerAngles.y, 1);
 
-        var tag = new GameObject("NameTag");
-        tag.SetActive(false);
-        var name = tag.AddComponent<TextMeshProUGUI>();
-        name.text = "Chef";
-        var background = (RectTransform)new GameObject("NameBackground", typeof(RectTransform)).transform;
-        var sizer = tag.AddComponent<NameTextHandler>();
-        Engine.Set(sizer, "nameText", name);
-        Engine.Set(sizer, "backgroundImage", background);
-        tag.SetActive(true);
-        Engine.Tick();
-        Assert.Equal((name.textBounds.size.x + 12, 100f), (background.sizeDelta.x, background.sizeDelta.y));
+        var background = (RectTransform)Scenes.Find("VersionBackground").transform;
+        Assert.Equal((Scenes.Find<TMP_Text>("VersionText").textBounds.size.x + 12, 100f), (background.sizeDelta.x, background.sizeDelta.y));
 
         var shot = camera.gameObject.AddComponent<UIScreenshot>();
         shot.uiCamera = camera.GetComponent<Camera>();
@@ -396,6 +383,7 @@ public class MenuTests
         Options();
         Press("OptionsBack");
         Assert.True(Open("LandingPage") && !Open("OptionsPage") && !Open("AreYouSure"));
+        Assert.Equal("Sensitivity: 3", Text("SensText"));
         Options();
         Press("RebindInteract");
         World.Tap("f");

@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
@@ -8,13 +10,24 @@ using UnityEngine.SceneManagement;
 /// </summary>
 static class World
 {
-    /// <summary>Engine reset, the start's scenes installed, then the named scene loaded and one frame run.</summary>
+    /// <summary>Engine reset, the start's scenes installed, then the named scene loaded and one frame run; Telepathy takes a free port.</summary>
     public static void Load(string scene = "MainMenu")
     {
         Engine.Reset();
         Scenes.Install();
         SceneManager.LoadScene(scene);
         Engine.Tick();
+        if (Scenes.Room != null) Scenes.Room.GetComponent<Mirror.TelepathyTransport>().port = (ushort)FreePort();
+    }
+
+    /// <summary>A TCP port that nothing listens on now, so a test passes while another program holds 7777.</summary>
+    public static int FreePort()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return port;
     }
 
     /// <summary>The main menu, named, hosting a LAN lobby: the host's own player.</summary>

@@ -1,5 +1,5 @@
 // Stand-in for the EOS transport (EpicTransport) and the EOS SDK enums it takes, written for this
-// project. Not the package's code: sign-in succeeds at once, and there is no relay to connect through.
+// project. Not the package's code: sign-in takes a second, and there is no relay to connect through.
 using UnityEngine;
 using Epic.OnlineServices;
 using Epic.OnlineServices.Auth;
@@ -30,19 +30,20 @@ namespace EpicTransport
         public string DisplayName { get; set; }
     }
 
-    /// <summary>Signs in at once: Initialized becomes true and the display name is kept.</summary>
+    /// <summary>Signs in a second (engine time) after the first Initialize; the display name is kept at once.</summary>
     public static class EOSManager
     {
-        public static bool Initialized { get; private set; }
+        static float signInAt = float.PositiveInfinity;
+        public static bool Initialized => Time.time + 1e-4f >= signInAt;
         public static string DisplayName { get; private set; }
 
         public static void Initialize(TransportInitializeOptions options)
         {
             DisplayName = options.DisplayName;
-            Initialized = true;
+            signInAt = System.Math.Min(signInAt, Time.time + 1);
         }
 
-        internal static void EngineReset() { Initialized = false; DisplayName = null; }
+        internal static void EngineReset() { signInAt = float.PositiveInfinity; DisplayName = null; }
     }
 
     /// <summary>Can host (no one reaches it here); a client connect fails on the next frame, which disconnects.</summary>

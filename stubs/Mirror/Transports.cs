@@ -37,7 +37,6 @@ namespace Mirror
             try
             {
                 listener = TcpListener.Create(port);
-                listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                 listener.Start();
             }
             catch (SocketException e) { Debug.LogError($"Telepathy: cannot listen on port {port}: {e.Message}"); listener = null; }
