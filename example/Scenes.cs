@@ -297,9 +297,7 @@ public static class Scenes
         var room = g.GetComponent<NetworkManagerMK>();
         mux.transports = new Transport[] { tcp, eos };
         room.transport = tcp;
-        room.playerPrefab = GamePlayerPrefab;
         room.offlineScene = "MainMenu";
-        room.spawnPrefabs.AddRange(new[] { SpectrePrefab, GroundItemPrefab, LettucePrefab, DoughBallPrefab, CartPrefab, OnionPrefab });
         Set(room, "gamePlayerPrefab", GamePlayerPrefab.GetComponent<NetworkGamePlayer>(), "spectatorPrefab", SpectrePrefab.GetComponent<Spectre>(),
             "telepathyTransport", tcp, "multiplexTransport", mux, "eosTransport", eos);
         g.SetActive(true);

@@ -55,7 +55,6 @@ public class PlayerControls
             PlayerList = map.AddAction("PlayerList", binding: "<Keyboard>/tab");
         }
 
-        public bool enabled => map.enabled;
         public void Enable() => map.Enable();
         public void Disable() => map.Disable();
     }
@@ -85,7 +84,6 @@ public class PlayerControls
             Decend = map.AddAction("Decend", binding: "<Keyboard>/leftCtrl");
         }
 
-        public bool enabled => map.enabled;
         public void Enable() => map.Enable();
         public void Disable() => map.Disable();
     }

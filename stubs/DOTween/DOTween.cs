@@ -6,9 +6,9 @@ using UnityEngine;
 
 namespace DG.Tweening
 {
-    public enum LoopType { Restart, Yoyo, Incremental }
+    public enum LoopType { Yoyo, Incremental }
     public enum Ease { Linear, InOutQuad, OutQuad }
-    public enum RotateMode { Fast, WorldAxisAdd, LocalAxisAdd }
+    public enum RotateMode { Fast, LocalAxisAdd }
 
     public class Tween
     {
@@ -89,19 +89,19 @@ namespace DG.Tweening
         public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration)
         {
             float from = 0, change = 0;
-            return DOTween.Add(target, duration, rel => { from = target.localPosition.y; change = rel ? endValue : endValue - from; },
+            return DOTween.Add(target, duration, rel => { from = target.localPosition.y; change = endValue - from; },
                 (e, n) => { Vector3 p = target.localPosition; p.y = from + change * (n + e); target.localPosition = p; });
         }
 
         public static Tweener DOScale(this Transform target, Vector3 endValue, float duration)
         {
             Vector3 from = default, change = default;
-            return DOTween.Add(target, duration, rel => { from = target.localScale; change = rel ? endValue : endValue - from; },
+            return DOTween.Add(target, duration, rel => { from = target.localScale; change = endValue - from; },
                 (e, n) => target.localScale = from + change * (n + e));
         }
 
         /// <summary>Fast turns by the shortest way (each angle within 180 degrees, unless relative);
-        /// the AxisAdd modes add the rotation on local or world axes.</summary>
+        /// LocalAxisAdd adds the rotation on local axes.</summary>
         public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode)
         {
             Vector3 from = default, change = default;
@@ -109,13 +109,12 @@ namespace DG.Tweening
             return DOTween.Add(target, duration, rel =>
             {
                 from = target.localEulerAngles; fromQ = target.localRotation;
-                change = rel || mode >= RotateMode.WorldAxisAdd ? endValue : endValue - from;
+                change = rel || mode == RotateMode.LocalAxisAdd ? endValue : endValue - from;
                 if (mode == RotateMode.Fast && !rel) change = new Vector3(Wrap(change.x), Wrap(change.y), Wrap(change.z));
             }, (e, n) =>
             {
                 Quaternion add = Quaternion.Euler(change * (n + e));
-                target.localRotation = mode == RotateMode.LocalAxisAdd ? fromQ * add
-                    : mode == RotateMode.WorldAxisAdd ? add * fromQ : Quaternion.Euler(from + change * (n + e));
+                target.localRotation = mode == RotateMode.LocalAxisAdd ? fromQ * add : Quaternion.Euler(from + change * (n + e));
             });
         }
 
@@ -123,7 +122,7 @@ namespace DG.Tweening
         public static Tweener DOJump(this Transform target, Vector3 endValue, float jumpPower, int numJumps, float duration)
         {
             Vector3 from = default, change = default;
-            return DOTween.Add(target, duration, rel => { from = target.position; change = rel ? endValue : endValue - from; }, (e, n) =>
+            return DOTween.Add(target, duration, rel => { from = target.position; change = endValue - from; }, (e, n) =>
             {
                 float u = e * Math.Max(1, numJumps) % 1f;
                 target.position = from + change * (n + e) + Vector3.up * (jumpPower * 4 * u * (1 - u));

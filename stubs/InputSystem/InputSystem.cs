@@ -61,8 +61,6 @@ namespace UnityEngine.InputSystem
             : (p.ToLowerInvariant() is "leftbutton" or "rightbutton" ? "<Mouse>/" : "<Keyboard>/") + char.ToLowerInvariant(p[0]) + p.Substring(1);
     }
 
-    public enum InputActionPhase { Started, Performed, Canceled }
-
     public class InputBinding
     {
         public string name, path, overridePath;
@@ -74,9 +72,8 @@ namespace UnityEngine.InputSystem
     {
         public struct CallbackContext
         {
-            internal CallbackContext(InputActionPhase phase) { this.phase = phase; }
-            public InputActionPhase phase { get; }
-            public bool performed => phase == InputActionPhase.Performed;
+            internal CallbackContext(bool performed) { this.performed = performed; }
+            public bool performed { get; }
         }
 
         public struct CompositeSyntax
@@ -104,7 +101,7 @@ namespace UnityEngine.InputSystem
         public InputActionMap actionMap { get; internal set; }
         public IReadOnlyList<InputBinding> bindings => list;
         public bool enabled => InputSystem.live.Contains(this);
-        public event Action<CallbackContext> started, performed, canceled;
+        public event Action<CallbackContext> performed, canceled;
 
         public InputAction AddBinding(string path)
         {
@@ -132,7 +129,7 @@ namespace UnityEngine.InputSystem
         {
             if (!InputSystem.live.Remove(this) || last == Vector2.zero) return;
             last = Vector2.zero;
-            canceled?.Invoke(new CallbackContext(InputActionPhase.Canceled));
+            canceled?.Invoke(new CallbackContext(false));
         }
 
         /// <summary>Vector2, or float (1 while a button is held, else 0); default while disabled.</summary>
@@ -170,15 +167,14 @@ namespace UnityEngine.InputSystem
 
         float Part(string part) => list.Any(b => b.isPartOfComposite && b.name == part && InputSystem.pressed.Contains(b.effectivePath)) ? 1 : 0;
 
-        /// <summary>From zero to a value: started, performed; a new value: performed; back to zero: canceled.</summary>
+        /// <summary>A new value: performed; back to zero: canceled.</summary>
         internal void Refresh()
         {
             Vector2 old = last, now = Value();
             last = now;
             if (now == old) return;
-            if (now == Vector2.zero) { canceled?.Invoke(new CallbackContext(InputActionPhase.Canceled)); return; }
-            if (old == Vector2.zero) started?.Invoke(new CallbackContext(InputActionPhase.Started));
-            performed?.Invoke(new CallbackContext(InputActionPhase.Performed));
+            if (now == Vector2.zero) { canceled?.Invoke(new CallbackContext(false)); return; }
+            performed?.Invoke(new CallbackContext(true));
         }
     }
 
@@ -188,7 +184,6 @@ namespace UnityEngine.InputSystem
 
         public string name { get; }
         public List<InputAction> actions { get; } = new List<InputAction>();
-        public bool enabled => actions.Any(a => a.enabled);
 
         public InputAction AddAction(string name, string binding = null)
         {

@@ -71,12 +71,9 @@ namespace Mirror
         public bool isLocalPlayer { get { NetworkIdentity id = netIdentity; return id != null && id.isLocalPlayer; } }
 
         public virtual void OnStartServer() { }
-        public virtual void OnStopServer() { }
         public virtual void OnStartClient() { }
         public virtual void OnStopClient() { }
         public virtual void OnStartAuthority() { }
-        public virtual void OnStopAuthority() { }
-        public virtual void OnStartLocalPlayer() { }
 
         /// <summary>
         /// What the weaver's SyncVar setter does on a host: stores the value and, when it changed and

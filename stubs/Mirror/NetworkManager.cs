@@ -20,8 +20,6 @@ namespace Mirror
 
         public string networkAddress = "localhost";
         public Transport transport;
-        public GameObject playerPrefab;
-        public List<GameObject> spawnPrefabs = new List<GameObject>();
         /// <summary>Loaded when the host stops or the client stops, unless it is the active scene already.</summary>
         [Scene] public string offlineScene;
 
@@ -38,9 +36,7 @@ namespace Mirror
         {
             if (NetworkServer.active || NetworkClient.active) { Debug.LogWarning("Server or Client already started."); return; }
             NetworkServer.Listen(transport);
-            OnStartServer();
             NetworkClient.active = true;
-            OnStartClient();
             NetworkServer.SpawnSceneObjects();
             NetworkServer.AddLocalConnection();
             NetworkClient.Connected();
@@ -51,7 +47,6 @@ namespace Mirror
             bool server = NetworkServer.active;
             NetworkClient.Stop();
             if (!server) return;
-            OnStopServer();
             NetworkServer.Shutdown();
             LoadOfflineScene();
         }
@@ -67,7 +62,6 @@ namespace Mirror
             if (transport == null) throw new InvalidOperationException("NetworkManager.StartClient needs a transport");
             NetworkClient.active = true;
             NetworkClient.transport = transport;
-            OnStartClient();
             transport.ClientConnect(networkAddress);
         }
 
@@ -85,24 +79,13 @@ namespace Mirror
 
         public virtual void OnServerConnect(NetworkConnectionToClient conn) { }
 
-        /// <summary>Instantiates playerPrefab and adds it for the connection.</summary>
-        public virtual void OnServerAddPlayer(NetworkConnectionToClient conn)
-        {
-            if (playerPrefab == null) { Debug.LogError("The PlayerPrefab is empty on the NetworkManager."); return; }
-            GameObject player = Instantiate(playerPrefab);
-            player.name = $"{playerPrefab.name} [connId={conn.connectionId}]";
-            NetworkServer.AddPlayerForConnection(conn, player);
-        }
+        public virtual void OnServerAddPlayer(NetworkConnectionToClient conn) { }
 
         /// <summary>Destroys the connection's player (and what else it owns).</summary>
         public virtual void OnServerDisconnect(NetworkConnectionToClient conn) => NetworkServer.DestroyPlayerForConnection(conn);
         public virtual void OnServerSceneChanged(string sceneName) { }
         public virtual void OnClientConnect() { }
         public virtual void OnClientDisconnect() { }
-        public virtual void OnStartServer() { }
-        public virtual void OnStopServer() { }
-        public virtual void OnStartClient() { }
-        public virtual void OnStopClient() { }
 
         /// <summary>Each frame (main thread): the running transports accept, connect and notice closed connections.</summary>
         internal static void EngineFrame()

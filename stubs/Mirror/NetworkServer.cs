@@ -65,7 +65,7 @@ namespace Mirror
             return true;
         }
 
-        /// <summary>Starts the object: OnStartServer, OnStartClient, and for the host's own OnStartAuthority / OnStartLocalPlayer.</summary>
+        /// <summary>Starts the object: OnStartServer, OnStartClient, and for the host's own OnStartAuthority.</summary>
         public static void Spawn(GameObject obj, NetworkConnectionToClient ownerConnection = null)
         {
             if (!active) { Debug.LogError($"SpawnObject for {obj}, NetworkServer is not active. Cannot spawn objects without an active server."); return; }
@@ -88,7 +88,6 @@ namespace Mirror
             foreach (NetworkBehaviour b in behaviours) b.OnStartServer();
             if (NetworkClient.active) foreach (NetworkBehaviour b in behaviours) b.OnStartClient();
             if (id.isOwned) foreach (NetworkBehaviour b in behaviours) b.OnStartAuthority();
-            if (id.isLocalPlayer) foreach (NetworkBehaviour b in behaviours) b.OnStartLocalPlayer();
         }
 
         /// <summary>Starts the network behaviours of the scene's (active) objects not spawned yet.</summary>
@@ -102,7 +101,7 @@ namespace Mirror
             }
         }
 
-        /// <summary>OnStopClient and OnStopServer on its network behaviours, then Object.Destroy.</summary>
+        /// <summary>OnStopClient on its network behaviours, then Object.Destroy.</summary>
         public static void Destroy(GameObject obj)
         {
             if (obj == null) return;
@@ -116,9 +115,7 @@ namespace Mirror
             spawned.Remove(id.netId);
             id.netId = 0;
             NetworkBehaviour[] behaviours = id.behaviours;
-            if (id.isOwned) foreach (NetworkBehaviour b in behaviours) b.OnStopAuthority();
             foreach (NetworkBehaviour b in behaviours) b.OnStopClient();
-            foreach (NetworkBehaviour b in behaviours) b.OnStopServer();
             id.connectionToClient = null;
             id.isOwned = id.isLocalPlayer = false;
         }
@@ -174,7 +171,7 @@ namespace Mirror
             if (NetworkManager.singleton != null) NetworkManager.singleton.OnClientConnect();
         }
 
-        /// <summary>The connection failed, ended or was closed: OnClientDisconnect (remote client only), then OnStopClient.</summary>
+        /// <summary>The connection failed, ended or was closed: OnClientDisconnect (remote client only), then the offline scene.</summary>
         internal static void Stop()
         {
             if (!active) return;
@@ -183,7 +180,6 @@ namespace Mirror
             NetworkManager m = NetworkManager.singleton;
             if (m == null) return;
             if (t is object) m.OnClientDisconnect();
-            m.OnStopClient();
             if (!NetworkServer.active) m.LoadOfflineScene();
         }
 

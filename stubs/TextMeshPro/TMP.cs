@@ -35,7 +35,6 @@ namespace TMPro
     {
         [SerializeField] string m_Text = "";
         public UnityEvent<string> onValueChanged { get; } = new UnityEvent<string>();
-        public UnityEvent<string> onEndEdit { get; } = new UnityEvent<string>();
 
         /// <summary>Setting a different text raises onValueChanged.</summary>
         public string text
@@ -44,12 +43,11 @@ namespace TMPro
             set { value ??= ""; if (value == m_Text) return; m_Text = value; onValueChanged.Invoke(value); }
         }
 
-        /// <summary>The host's typing: when interactable and active, sets the text and ends the edit.</summary>
+        /// <summary>The host's typing: when interactable and active, sets the text.</summary>
         public void Type(string value)
         {
             if (!interactable || !isActiveAndEnabled) return;
             text = value;
-            onEndEdit.Invoke(text);
         }
     }
 }

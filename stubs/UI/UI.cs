@@ -53,25 +53,23 @@ namespace UnityEngine.UI
         public void Press() { if (interactable && isActiveAndEnabled) onClick.Invoke(); }
     }
 
-    /// <summary>value is kept in [minValue, maxValue] (rounded with m_WholeNumbers); a change raises onValueChanged.</summary>
+    /// <summary>value is kept in [minValue, maxValue]; a change raises onValueChanged.</summary>
     public class Slider : Selectable
     {
         public class SliderEvent : UnityEvent<float> { }
         [SerializeField] float m_MinValue, m_MaxValue = 1, m_Value;
-        [SerializeField] bool m_WholeNumbers;
         public SliderEvent onValueChanged { get; } = new SliderEvent();
 
-        public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value, true); } }
-        public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, true); } }
-        public float value { get => m_Value; set => Set(value, true); }
+        public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value); } }
+        public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value); } }
+        public float value { get => m_Value; set => Set(value); }
 
-        void Set(float input, bool notify)
+        void Set(float input)
         {
             float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
-            if (m_WholeNumbers) v = (float)System.Math.Round(v);
             if (v == m_Value) return;
             m_Value = v;
-            if (notify) onValueChanged.Invoke(v);
+            onValueChanged.Invoke(v);
         }
     }
 }

@@ -140,7 +140,6 @@ namespace UnityEngine
         public static float fixedDeltaTime => 0.02f;
         public static float deltaTime => 0.02f;
         public static float time { get; internal set; }
-        public static int frameCount { get; internal set; }
     }
 
     [Serializable]
@@ -192,7 +191,7 @@ namespace UnityEngine
         internal static void Reset() { quitting = null; logMessageReceived = null; }
     }
 
-    public enum ForceMode { Force, Impulse, VelocityChange }
+    public enum ForceMode { Impulse, VelocityChange }
 
     public struct LayerMask
     {

@@ -10,23 +10,13 @@ namespace UnityEngine
 {
     public class Rigidbody : Component
     {
-        public float mass = 1f;
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
 
-        public void AddForce(Vector3 force, ForceMode mode)
-        {
-            switch (mode)
-            {
-                case ForceMode.Impulse: velocity += force / mass; break;
-                case ForceMode.VelocityChange: velocity += force; break;
-                case ForceMode.Force: velocity += force * Time.fixedDeltaTime / mass; break;
-                default: velocity += force * Time.fixedDeltaTime; break;
-            }
-        }
+        /// <summary>Both modes change the velocity at once (every body has a mass of 1).</summary>
+        public void AddForce(Vector3 force, ForceMode mode) => velocity += force;
 
-        public void AddTorque(Vector3 torque, ForceMode mode) =>
-            angularVelocity += mode == ForceMode.Impulse || mode == ForceMode.VelocityChange ? torque : torque * Time.fixedDeltaTime;
+        public void AddTorque(Vector3 torque, ForceMode mode) => angularVelocity += torque;
     }
 
     public abstract class Collider : Component
@@ -181,12 +171,11 @@ namespace UnityEngine
 
     /// <summary>
     /// Play() that starts it calls OnParticleCollision once for each collider within collisionRadius
-    /// (set by the host), at the next physics step; it plays for duration seconds.
+    /// (set by the host), at the next physics step; it plays for a second.
     /// </summary>
     public class ParticleSystem : Component
     {
         public float collisionRadius = 1f;
-        public float duration = 1f;
         float playingUntil = -1;
         bool pending;
         public bool isPlaying => Time.time < playingUntil;
@@ -194,7 +183,7 @@ namespace UnityEngine
         public void Play()
         {
             if (isPlaying) return;
-            playingUntil = Time.time + duration;
+            playingUntil = Time.time + 1;
             pending = true;
         }
 
