@@ -20,10 +20,12 @@ using UnityEngine.UI;
 static class Program
 {
     const string Help = "commands: press KEY | release KEY | hold KEY SECONDS | look DX DY | aim NAME | click NAME | type NAME TEXT | " +
-        "wait SECONDS | round NAME | repeat N COMMAND | quit; 'a; b' runs a then b; KEY is a control path (<Keyboard>/e) or a short name (e, tab, space, leftButton)";
+        "wait SECONDS | round NAME | join NAME | leave NAME | spectate | repeat N COMMAND | quit; 'a; b' runs a then b; KEY is a control path (<Keyboard>/e) or a short name (e, tab, space, leftButton)";
     static readonly BlockingCollection<string> input = new BlockingCollection<string>();
     static readonly List<string> todo = new List<string>();
     static Dictionary<object, string> shown = new Dictionary<object, string>(ReferenceEqualityComparer.Instance);
+    /// <summary>The connections of the copies that joined by name (join NAME), as the host sees them.</summary>
+    static readonly Dictionary<string, NetworkConnectionToClient> joined = new Dictionary<string, NetworkConnectionToClient>();
     static int frames, waitUntil;
     static bool quit;
 
@@ -117,6 +119,23 @@ static class Program
                 else if (!Scenes.Rounds.Contains(rest) && rest != "MainMenu") Console.WriteLine("rounds: " + string.Join(", ", Scenes.Rounds));
                 else NetworkManager.singleton.ServerChangeScene(rest);
                 break;
+            case "join":
+                if (!NetworkServer.active) { Console.WriteLine("only the host lets others join"); break; }
+                NetworkIdentity joiner = (joined[rest] = NetworkServer.AddConnection()).identity;
+                // The name that the joining copy's player or spectator sends when it starts.
+                if (joiner.GetComponent<NetworkGamePlayer>() is NetworkGamePlayer player) player.CmdSetDisplayName(rest);
+                else joiner.GetComponent<Spectre>().CmdSetDisplayName(rest);
+                break;
+            case "leave":
+                if (joined.Remove(rest, out NetworkConnectionToClient leaving)) leaving.Disconnect();
+                else Console.WriteLine("no one joined as " + rest);
+                break;
+            case "spectate":
+                if (!NetworkServer.active) { Console.WriteLine("only the host spectates here"); break; }
+                NetworkServer.Spawn(GameObject.Instantiate(Scenes.SpectrePrefab), NetworkServer.localConnection);
+                // The console's input now drives the spectator: the own player's input and camera go off.
+                if (me != null) { me.playerControls.Disable(); me.playerCamera.gameObject.SetActive(false); }
+                break;
             default: Console.WriteLine(Help); break;
         }
     }
@@ -126,8 +145,9 @@ static class Program
 
     /// <summary>
     /// Prints what changed on screen: panels opened or closed, texts, input fields, buttons that
-    /// turned enabled or disabled, effects, the player list (number, name, score) and the local
-    /// player's held item.
+    /// turned enabled or disabled, effects, the player list (number, name, score, running effects),
+    /// the spectators, the local player's held item and its icon, whose camera shows and where the
+    /// console's spectator (else player) is.
     /// </summary>
     static void Report()
     {
@@ -142,9 +162,17 @@ static class Program
         }
         NetworkManagerMK room = Scenes.Room;
         if (room != null && room.GamePlayers.Count > 0)
-            now[room] = "players: " + string.Join(", ", room.GamePlayers.Where(p => p != null).Select(p => $"#{p.PlayerNumber} {p.DisplayName ?? "?"} {p.Score}"));
+            now[room] = "players: " + string.Join(", ", room.GamePlayers.Where(p => p != null).Select(p => $"#{p.PlayerNumber} {p.DisplayName ?? "?"} {p.Score}" +
+                string.Concat(Enum.GetValues<Effect.EffectType>().Where(p.EM.HasEffectOfType).Select(t => " " + t.ToString().ToLower()))));
+        if (room != null) now[room.GameSpectres] = "spectators: " + string.Join(", ", room.GameSpectres.Select(s => s.DisplayName ?? "?"));
         NetworkGamePlayer me = Scenes.LocalPlayer();
-        if (me != null) now[me] = "hand: " + (me.item.GetData()?.DisplayName ?? me.item.ID.ToString());
+        if (me != null) now[me] = "hand: " + (me.item.GetData()?.DisplayName ?? me.item.ID.ToString()) +
+            ", icon " + (me.GetComponentsInChildren<ItemDisplay>(true)[0].GetComponent<Image>().sprite?.name ?? "none");
+        Spectre spectre = room?.GameSpectres.FirstOrDefault(s => s.isOwned);
+        NetworkGamePlayer watched = room?.GamePlayers.FirstOrDefault(p => p != null && p.playerCamera.gameObject.activeSelf);
+        if (room != null) now["camera"] = "camera: " + (watched != null ? watched.DisplayName : spectre != null ? "spectator" : "");
+        Transform driven = spectre != null ? spectre.transform : me?.transform;
+        if (driven != null) now["at"] = "at: " + string.Join(" ", new[] { driven.position.x, driven.position.y, driven.position.z }.Select(c => c.ToString("0.0;-0.0;0.0")));
         foreach (var (key, line) in shown)
             if (!now.ContainsKey(key) && key is GameObject g && g != null && (g.tag == "Panel" || g.tag == "Effect"))
                 Console.WriteLine(g.tag == "Panel" ? "panel " + g.name + " closed" : g.name + " off");
