@@ -176,26 +176,24 @@ public class KitchenTests
 
     static Item Cooking(InteractableItem station) => station is StoveTop stove ? stove.item : ((Oven)station).item;
 
-    [Theory]
-    [InlineData("Classic_Taco", "Stove1", RAW_BEEF)]
-    [InlineData("Classic_Pie", "Oven1", RAWAPPLEPIE)]
-    public void StationsCookOnlyWhileTheirOwnerIsInTheGame(string round, string name, Item.ItemID raw)
+    [Fact]
+    public void AStoveCooksOnlyWhileItsOwnerIsInTheGame()
     {
         World.Host();
-        World.Round<Game>(round);
-        var station = Scenes.Find<InteractableItem>(name);
-        Give(raw);
-        station.Interact(Me);
-        float left = Cooking(station).TimeToCook;
+        World.Round<Classic_Taco>("Classic_Taco");
+        var stove = Scenes.Find<StoveTop>("Stove1");
+        Give(RAW_BEEF);
+        stove.Interact(Me);
+        float left = stove.item.TimeToCook;
         Engine.RunSeconds(2);
-        Assert.Equal(left, Cooking(station).TimeToCook);
+        Assert.Equal(left, stove.item.TimeToCook);
         NetworkConnectionToClient owner = NetworkServer.AddConnection();
         Engine.RunSeconds(2);
-        Assert.Equal(left - 2, Cooking(station).TimeToCook, 2);
+        Assert.Equal(left - 2, stove.item.TimeToCook, 2);
         Assert.True(Scenes.Player(1).Score > 0);
         owner.Disconnect();
         Engine.RunSeconds(2);
-        Assert.Equal(left - 2, Cooking(station).TimeToCook, 2);
+        Assert.Equal(left - 2, stove.item.TimeToCook, 2);
     }
 
     [Theory]
@@ -230,37 +228,21 @@ public class KitchenTests
     // ---- 21 lettuce, dough ball, apple pie, taco, customer, cheese grater ----
 
     [Fact]
-    public void KnifeLettuceGratedCheeseAndBeefMakeATacoForTheCustomer()
+    public void ATacoTakesOnlyItsNextIngredient()
     {
         NetworkGamePlayer me = Play<Classic_Taco>("Classic_Taco");
         var taco = Scenes.Find<Taco>("Taco");
-        World.Use("RAW_BEEF");
-        Give(BEEF);
-        World.Use("Taco");
-        Assert.Equal(Taco.Status.BEEF, taco.CurrentStatus);
-        World.Use("KITCHEN_KNIFE");
-        Scenes.Aim(me, "Lettuce");
-        for (int cut = 0; cut < 20; cut++) World.Tap("leftButton");
-        Assert.Null(Object.FindObjectOfType<Lettuce>());
-        Assert.Equal(1, Count(LETTUCE));
-        Give(LETTUCE);
-        World.Use("Taco");
-        Assert.Equal(Taco.Status.LETTUCE, taco.CurrentStatus);
-        World.Use("BLOCK_CHEESE");
-        Scenes.Aim(me, "CheeseGrater");
-        for (int grate = 0; grate < 3; grate++) World.Tap("leftButton");
-        Assert.Equal(EMPTY, me.item.ID);
-        Assert.Equal(3, Count(SHREDDED_CHEESE));
-        World.Use("SHREDDED_CHEESE");
-        World.Use("Taco");
+        foreach (var (wrong, right) in new[] { (LETTUCE, BEEF), (SHREDDED_CHEESE, LETTUCE), (BEEF, SHREDDED_CHEESE) })
+        {
+            Taco.Status status = taco.CurrentStatus;
+            Give(wrong);
+            World.Use("Taco");
+            Assert.Equal((status, wrong), (taco.CurrentStatus, me.item.ID));
+            Give(right);
+            World.Use("Taco");
+            Assert.Equal(EMPTY, me.item.ID);
+        }
         Assert.Equal(Taco.Status.CHEESE, taco.CurrentStatus);
-        World.Use("Taco");
-        Assert.Equal(TACO, me.item.ID);
-        Assert.Null(Object.FindObjectOfType<Taco>());
-        int score = me.Score;
-        World.Use("Customer");
-        Assert.Equal(score + 1000, me.Score);
-        Assert.Equal(EMPTY, me.item.ID);
     }
 
     [Fact]

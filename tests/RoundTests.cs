@@ -272,12 +272,17 @@ public class RoundTests
     }
 
     [Fact]
-    public void TheOvensOwnerIsPaidForThePieWhoeverPutsItIn()
+    public void TheOvensOwnerIsPaidForThePieWhoeverPutsItInOnceInTheGame()
     {
-        NetworkGamePlayer me = World.Host(), guest = Join();
+        NetworkGamePlayer me = World.Host();
         World.Round<Classic_Pie>("Classic_Pie");
+        var oven = Scenes.Find<Oven>("Oven1");
         me.Networkitem = new Item(Item.ItemID.RAWAPPLEPIE);
-        Scenes.Find<Oven>("Oven1").Interact(me); // the host's command, on the guest's oven
+        oven.Interact(me); // the host's command, on the oven of slot 1, still empty
+        float left = oven.item.TimeToCook;
+        Engine.RunSeconds(2);
+        Assert.Equal(left, oven.item.TimeToCook);
+        NetworkGamePlayer guest = Join();
         Engine.RunSeconds(20.5f);
         Assert.Equal((0, 1900 + 300), (me.Score, guest.Score)); // 100 a baking second, 300 when baked
         Assert.Equal("Grab the cooked pie!", Top(guest));
