@@ -151,9 +151,7 @@ public class RoundTests
         Assert.Equal(3150, me.Score);
         World.Use("CINCAN");
         Scenes.Aim(me, "ApplePie");
-        InputSystem.Press("e");
-        Engine.RunSeconds(12.5f);
-        InputSystem.Release("e");
+        World.Hold("e", 12.5f);
         World.Use("ApplePie");
         World.Use("Oven0");
         Engine.RunSeconds(20.5f);
@@ -211,9 +209,7 @@ public class RoundTests
     {
         NetworkGamePlayer me = World.Host();
         World.Round<Teams_Soup>("Teams_Soup");
-        InputSystem.Press("w");
-        Engine.RunSeconds(4);
-        InputSystem.Release("w");
+        World.Hold("w", 4);
         Assert.True(me.transform.position.y < -0.5f);
         Engine.RunSeconds(2);
         Assert.Equal(Spawn(0), me.transform.position);

@@ -114,8 +114,8 @@ namespace UnityEngine
         /// <summary>Each fixed step: bodies move, then trigger enter and exit messages, then particle bursts.</summary>
         internal static void Step()
         {
-            Move(All().ToList());
             var colliders = All().ToList();
+            Move(colliders);
             var now = new HashSet<(Collider, Collider)>();
             foreach (Collider trigger in colliders.Where(c => c.isTrigger))
                 foreach (Collider other in colliders)
