@@ -260,13 +260,13 @@ public static class Scenes
         return p;
     }
 
-    /// <summary>"Spectre": camera (inactive until owned) with its pause menu and version panel.</summary>
+    /// <summary>"Spectre": camera (inactive until owned); its pause menu and version panel sit beside it, so they show whichever camera is on.</summary>
     static GameObject BuildSpectre()
     {
         GameObject s = Obj("Spectre", null, typeof(Spectre));
         GameObject cam = Obj("SpectreCamera", s, typeof(Camera)).At(0, 1.6f, 0);
         cam.SetActive(false);
-        GameObject hud = Obj("HUD", cam), menu = Panel("SpectreMenu", hud, false), version = Panel("VersionPanel", hud, true);
+        GameObject hud = Obj("HUD", s), menu = Panel("SpectreMenu", hud, false), version = Panel("VersionPanel", hud, true);
         var quit = Add<Quit>(menu);
         Btn("Resume", menu, s.GetComponent<Spectre>(), "UnpauseGame");
         Btn("Leave", menu, quit, "QuitActiveGame");
@@ -304,13 +304,14 @@ public static class Scenes
     }
 
     /// <summary>
-    /// Canvas with MainMenu: ChooseNamePage (PlayerName, Continue), LandingPage (HostLAN, HostEOS,
+    /// Floor; Canvas with MainMenu: ChooseNamePage (PlayerName, Continue), LandingPage (HostLAN, HostEOS,
     /// JoinLobby, Options, Mute, QuitGame), JoinLobbyPage (IpAddress, Join, Back), OptionsPage;
     /// VersionBackground behind VersionText, sized to it by NameTextHandler.
     /// </summary>
     static void MainMenu()
     {
         if (NetworkManager.singleton == null) Manager();
+        Floor();
         Obj("MainMenuCamera", null, typeof(Camera), typeof(MainMenuCamera)).SetActive(true);
         GameObject music = Obj("MenuMusic", null, typeof(AudioSource), typeof(MenuMusicHandler));
         var musicHandler = music.GetComponent<MenuMusicHandler>();
@@ -375,6 +376,15 @@ public static class Scenes
         return g;
     }
 
+    /// <summary>The floor of the lobby and of each kitchen, its top at y 0.</summary>
+    static void Floor()
+    {
+        GameObject floor = Obj("Floor", null);
+        Box(floor, 30, 1, 30, -0.5f);
+        floor.layer = 6; // "Ground", the layer the dough ball checks (not its own)
+        floor.SetActive(true);
+    }
+
     /// <summary>
     /// A kitchen: Floor, GameHandler (the round's Game with Spawn0-3, CentreSpawn, ItemSpawn0-3),
     /// Music, Customer, BeerBox (InfiniteBox: BEER), BreadLoaf (PlaceableItem: BREADLOAF), and the round's
@@ -386,10 +396,7 @@ public static class Scenes
     /// </summary>
     static void Kitchen(string round)
     {
-        GameObject floor = Obj("Floor", null);
-        Box(floor, 30, 1, 30, -0.5f);
-        floor.layer = 6; // "Ground", the layer the dough ball checks (not its own)
-        floor.SetActive(true);
+        Floor();
         GameObject h = Obj("GameHandler", null, typeof(Game).Assembly.GetType(round));
         var game = h.GetComponent<Game>();
         Transform[] spawns = Enumerable.Range(0, 4).Select(i => Place(Obj("Spawn" + i, h), i, 0, 0, -2.5f).transform).ToArray();

@@ -244,7 +244,14 @@ public class OptionsMenu : MonoBehaviour
     {
         playerControls.LoadBindingOverridesFromJson(PlayerPrefs.GetString("Rebinds"));
         // As in Start, a missing (or 0) sensitivity falls back to 3.
-        senSlider.value = PlayerPrefs.GetFloat("Sensitivity") != 0 ? PlayerPrefs.GetFloat("Sensitivity") : 3;
+        if (PlayerPrefs.GetFloat("Sensitivity") != 0)
+        {
+            senSlider.value = PlayerPrefs.GetFloat("Sensitivity");
+        }
+        else
+        {
+            senSlider.value = 3;
+        }
         ChangeSensText(senSlider.value);
         completeRebind();
         optionsPanel.SetActive(false);

@@ -208,7 +208,7 @@ public class Spectre : NetworkBehaviour
 		Vector3 rightMovement = input.x * right;
 		Vector3 movement = forwardMovement + rightMovement;
 		movement *= moveSpeed * Time.fixedDeltaTime;
-		gameObject.transform.Translate(movement);
+		gameObject.transform.Translate(movement, Space.World);
 	}
 
 	void HandleCameraRotation()

@@ -429,7 +429,7 @@ public class KitchenTests
         return s.GetComponent<Spectre>();
     }
 
-    static bool Shown(Component root, string part) => Part<Transform>(root, part).gameObject.activeSelf;
+    static bool Shown(Component root, string part) => Part<Transform>(root, part).gameObject.activeInHierarchy;
 
     [Fact]
     public void ASpectatorWatchesEachPlayerInTurnFliesLooksAndPauses()
@@ -459,21 +459,24 @@ public class KitchenTests
         Vector3 at = s.transform.position;
         World.Hold("space", 1);
         World.Hold("leftCtrl", 0.4f);
-        World.Hold("w", 1);
-        Assert.Equal(at + new Vector3(0, 3, 5), s.transform.position);
-        InputSystem.MoveMouse(new Vector2(100, 0));
+        InputSystem.MoveMouse(new Vector2(4500, 0)); // a quarter turn to the right
         Engine.Tick();
-        Assert.Equal(2, s.transform.eulerAngles.y, 2);
+        Assert.Equal(90, s.transform.eulerAngles.y, 2);
+        World.Hold("w", 1);
+        Assert.Equal(at + new Vector3(5, 3, 0), s.transform.position); // along where the camera looks
         World.Tap("h");
         Assert.True(Shown(s, "VersionPanel"));
-        World.Tap("escape");
-        Assert.True(Shown(s, "SpectreMenu"));
-        World.Tap("leftButton");
-        Assert.Equal(-1, s.activeCameraNum);
-        Part<Button>(s, "Resume").Press();
-        Assert.False(Shown(s, "SpectreMenu"));
         World.Tap("h");
         Assert.False(Shown(s, "VersionPanel"));
+        World.Tap("leftButton");
+        World.Tap("escape");
+        Assert.True(Shown(s, "SpectreMenu")); // over the watched player's camera too
+        World.Tap("leftButton");
+        Assert.Equal(0, s.activeCameraNum);
+        Part<Button>(s, "Resume").Press();
+        Assert.False(Shown(s, "SpectreMenu"));
+        World.Tap("leftButton");
+        Assert.Equal(1, s.activeCameraNum);
     }
 
     [Theory]

@@ -201,6 +201,19 @@ public class MenuTests
         finally { peer.Stop(); }
     }
 
+    [Fact] // Job 6: an address that cannot be reached (here an empty one) fails the connect and gives the buttons back
+    public void AFailedDirectJoinGivesTheButtonsBack()
+    {
+        using var lobby = new Lobby(new Dictionary<string, string>());
+        Named();
+        Press("JoinLobby");
+        Type("IpAddress", "");
+        Press("Join");
+        Assert.True(Until(() => Scenes.Find<Button>("Back").interactable));
+        Press("Back");
+        Assert.True(Open("LandingPage") && !Open("JoinLobbyPage"));
+    }
+
     const string Puid = "0123456789abcdef0123456789ABCDEF";
 
     [Fact] // Job 6: a code the lobby knows goes the EOS way and is kept; no relay here, so the buttons come back
@@ -286,7 +299,7 @@ public class MenuTests
     }
 
     [Fact] // Job 9: menu camera turns, the version's background fits it, screenshot written, quit and leave
-    public void MenuCameraTurnsNameTagsFitScreenshotsAreWrittenAndQuitLeaves()
+    public void MenuCameraTurnsTheVersionBackgroundFitsItsTextScreenshotsAreWrittenAndQuitLeaves()
     {
         Named();
         Transform camera = Scenes.Find("MainMenuCamera").transform;
@@ -356,19 +369,18 @@ public class MenuTests
         Assert.IsType<TelepathyTransport>(Scenes.Room.transport);
     }
 
-    [Theory] // A volume slider sets its mixer level in dB (20 log10 v) and is saved at once
-    [InlineData(0.1f, -20f)]
-    public void VolumeSlidersSetDecibelsAndAreSavedAtOnce(float volume, float dB)
+    [Fact] // A volume slider sets its mixer level in dB (20 log10 v) and is saved at once
+    public void VolumeSlidersSetDecibelsAndAreSavedAtOnce()
     {
         Named();
         Options();
         foreach (string kind in new[] { "Music", "Sound" })
         {
-            Scenes.Find<Slider>(kind + "Volume").value = volume;
+            Scenes.Find<Slider>(kind + "Volume").value = 0.1f;
             Assert.True(Scenes.Mixer.GetFloat(kind + "Vol", out float level));
-            Assert.Equal(dB, level, 3);
-            Assert.Equal(volume, PlayerPrefs.GetFloat(kind + "Vol"));
-            Assert.Equal(kind + " Volume: " + Math.Round(volume * 100), Text(kind + "Text"));
+            Assert.Equal(-20f, level, 3);
+            Assert.Equal(0.1f, PlayerPrefs.GetFloat(kind + "Vol"));
+            Assert.Equal(kind + " Volume: 10", Text(kind + "Text"));
         }
     }
 

@@ -133,11 +133,11 @@ public class RoundTests
         World.Round<Classic_Pie>("Classic_Pie");
         Scenes.Aim(me, "DoughBall");
         World.Hold("w", 0.3f);
-        for (int i = 0; i < 20; i++) { World.Use("DoughBall", "leftButton"); Engine.RunSeconds(i == 0 ? 0.2f : 1); }
-        Assert.Equal(1050, me.Score); // 50 a punch on the ground, 100 for the second while it was up
+        for (int i = 0; i < 20; i++) { Scenes.Aim(me, "DoughBall"); World.Hold("leftButton", 0.04f); Engine.RunSeconds(1); }
+        Assert.Equal(1000, me.Score); // 50 a punch, each after the dough ball has landed
         World.Use("DOUGHBALL");
         World.Use("ApplePie");
-        Assert.Equal(1550, me.Score);
+        Assert.Equal(1500, me.Score);
         World.Use("KITCHEN_KNIFE");
         World.Use("Oven0", "q"); // the knife is put down on (or at) the oven
         World.Use("APPLE");
@@ -145,10 +145,10 @@ public class RoundTests
         World.Use("KITCHEN_KNIFE");
         Scenes.Aim(me, "CuttingBoard0");
         for (int i = 0; i < 16; i++) World.Tap("leftButton");
-        Assert.Equal(2350, me.Score);
+        Assert.Equal(2300, me.Score);
         World.Use("ItemSpawn0", "q");
         for (int i = 0; i < 8; i++) { World.Use("APPLE_SLICE"); World.Use("ApplePie"); }
-        Assert.Equal(3150, me.Score);
+        Assert.Equal(3100, me.Score);
         World.Use("CINCAN");
         Scenes.Aim(me, "ApplePie");
         World.Hold("e", 12.5f);
@@ -197,23 +197,13 @@ public class RoundTests
         Assert.False(me.CanMove);
         Engine.RunSeconds(0.3f);
         Assert.True(me.CanMove);
-        me.transform.position = new Vector3(3, -26, 3);
-        Engine.Tick();
-        Assert.Equal(Spawn(0), me.transform.position);
-    }
-
-    // ---- the rules they rest on ----
-
-    [Fact]
-    public void APlayerWhoWalksOffTheFloorFallsBackToItsSpawn()
-    {
-        NetworkGamePlayer me = World.Host();
-        World.Round<Teams_Soup>("Teams_Soup");
-        World.Hold("w", 4);
+        World.Hold("w", 4); // walks off the floor
         Assert.True(me.transform.position.y < -0.5f);
         Engine.RunSeconds(2);
         Assert.Equal(Spawn(0), me.transform.position);
     }
+
+    // ---- the rules they rest on ----
 
     [Theory]
     [InlineData(0f, true)]

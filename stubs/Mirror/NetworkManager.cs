@@ -12,7 +12,7 @@ namespace Mirror
     /// StartHost: the server and the host's own client become active, the transport listens, the
     /// scene's network behaviours start, and the host's connection (0) is added (OnServerConnect,
     /// OnServerAddPlayer, OnClientConnect). StartClient: the transport connects to networkAddress;
-    /// OnClientConnect or OnClientDisconnect follows on a later frame. Scenes are left alone on stop.
+    /// OnClientConnect or OnClientDisconnect follows on a later frame. Stopping the host or a client loads offlineScene.
     /// </summary>
     public class NetworkManager : MonoBehaviour
     {

@@ -29,8 +29,8 @@ namespace Mirror
 
         /// <summary>
         /// A new remote connection: OnServerConnect, then OnServerAddPlayer. The transport calls this
-        /// for each accepted TCP connection; a test may call it to stand for a joining client
-        /// (conn.Disconnect() then stands for it leaving). Null when the server is not active.
+        /// for each accepted TCP connection; a test, or the start's `join`, may call it to stand for a
+        /// joining client (conn.Disconnect() then stands for it leaving). Null when the server is not active.
         /// </summary>
         public static NetworkConnectionToClient AddConnection() => AddConnection(null);
 

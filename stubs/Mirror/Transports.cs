@@ -54,7 +54,8 @@ namespace Mirror
         {
             client = new TcpClient();
             connected = false;
-            connecting = client.ConnectAsync(address, port);
+            try { connecting = client.ConnectAsync(address, port); }
+            catch (Exception e) { connecting = Task.FromException(e); } // e.g. an empty host: fails on the next poll like an unreachable one
         }
 
         public override void ClientDisconnect()

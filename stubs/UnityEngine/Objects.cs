@@ -8,6 +8,7 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum FindObjectsSortMode { None }
+    public enum Space { World, Self }
 
     public class Object
     {
@@ -203,8 +204,9 @@ namespace UnityEngine
             return new Vector3(local.x / s.x, local.y / s.y, local.z / s.z);
         }
 
-        public void Translate(Vector3 translation) =>
-            position += rotation * translation;
+        public void Translate(Vector3 translation) => Translate(translation, Space.Self);
+        public void Translate(Vector3 translation, Space relativeTo) =>
+            position += relativeTo == Space.World ? translation : rotation * translation;
         public void Rotate(float x, float y, float z) => localRotation = localRotation * Quaternion.Euler(x, y, z);
     }
 

@@ -11,12 +11,12 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 velocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
 
         /// <summary>Both modes change the velocity at once (every body has a mass of 1).</summary>
         public void AddForce(Vector3 force, ForceMode mode) => velocity += force;
 
-        public void AddTorque(Vector3 torque, ForceMode mode) => angularVelocity += torque;
+        /// <summary>Does nothing: bodies do not turn here.</summary>
+        public void AddTorque(Vector3 torque, ForceMode mode) { }
     }
 
     public abstract class Collider : Component
