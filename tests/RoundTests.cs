@@ -106,7 +106,8 @@ public class RoundTests
         int score = me.Score;
         World.Use("Taco");
         Assert.Equal(score + 500, me.Score);
-        World.Use("KITCHEN_KNIFE");
+        Engine.RunSeconds(0.12f);
+        World.Use("CentreSpawn"); // the knife while it still falls above the lettuce
         Scenes.Aim(me, "Lettuce");
         for (int i = 0; i < 20; i++) World.Tap("leftButton");
         Assert.Equal(score + 2500, me.Score);
