@@ -433,8 +433,8 @@ public static class Scenes
         else if (round == "Classic_Pie")
         {
             for (int i = 0; i < 4; i++) { roots.Add(Oven(i, game)); roots.Add(Board("CuttingBoard" + i, i, i, game)); }
-            GameObject pie = Place(Obj("ApplePie", null, typeof(ApplePie)), 0, -0.9f, 0.5f, -0.9f);
-            Box(pie, 0.8f, 0.8f, 0.8f);
+            GameObject pie = Place(Obj("ApplePie", null, typeof(ApplePie)), 0, -0.9f, 0.15f, -0.9f);
+            Box(pie, 0.8f, 0.3f, 0.8f); // a flat dish: looking at the dough ball beside it, one sees over it
             Set(pie.GetComponent<ApplePie>(), "doughMesh", new[] { Mesh("Crust", pie) }, "fillamentMesh", Mesh("Filling", pie),
                 "appleSlices", Enumerable.Range(0, 8).Select(i => Mesh("AppleSlice" + i, pie)).ToArray(), "game", game);
             Set(game, "itemSpawnLocations", itemSpawns, "pieDoughPrefab", DoughBallPrefab);
