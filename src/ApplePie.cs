@@ -2,7 +2,7 @@ using Mirror;
 using UnityEngine;
 using UnityEngine.InputSystem;
 
-public class ApplePieEvent : MonoBehaviour
+public class ApplePieEvent
 {
     public enum Type { STATUSCHAGE, APPLEADD, FILLING }
     

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Mirror;
 
-public class CheeseEvent : MonoBehaviour
+public class CheeseEvent
 {
     public enum Type { GRATED }
     public Type EventType;

@@ -86,11 +86,11 @@ public class Classic_Pie : Game
     /// </summary>
     /// <param name="o"></param>
     [Server]
-    public override void UpdateGame(Object o)
+    public override void UpdateGame(object o)
     {
         if (!NetworkServer.active)
         {
-            Debug.LogWarning("[Server] function 'System.Void Classic_Pie::UpdateGame(UnityEngine.Object)' called when server was not active");
+            Debug.LogWarning("[Server] function 'System.Void Classic_Pie::UpdateGame(System.Object)' called when server was not active");
             return;
         }
 

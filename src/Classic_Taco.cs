@@ -31,7 +31,7 @@ public class Classic_Taco : Game
     /// </summary>
     private int playerWithBeefInOven = -1;
     /// <summary>
-    /// Drop pool used while the taco status is BEEF. It adds GREASE_BOTTLE, hinted as "Set a stove
+    /// Drop pool used while the taco status is NONE. It adds GREASE_BOTTLE, hinted as "Set a stove
     /// on fire!".
     /// </summary>
     private readonly Item.ItemID[] duringSteak =
@@ -82,11 +82,11 @@ public class Classic_Taco : Game
     }
 
     [Server]
-    public override void UpdateGame(Object o)
+    public override void UpdateGame(object o)
     {
         if (!NetworkServer.active)
         {
-            Debug.LogWarning("[Server] function 'System.Void Classic_Taco::UpdateGame(UnityEngine.Object)' called when server was not active");
+            Debug.LogWarning("[Server] function 'System.Void Classic_Taco::UpdateGame(System.Object)' called when server was not active");
             return;
         }
 
@@ -274,9 +274,9 @@ public class Classic_Taco : Game
 
         var randomIndexToSpawn = Random.Range(0, itemSpawnLocations.Length);
         int randomIndex;
-        // Checks the taco's live status, not currentState. While it is BEEF the drop pool includes
-        // the grease bottle.
-        if (taco.CurrentStatus == Taco.Status.BEEF)
+        // Checks the taco's live status, not currentState. Until the beef is on the taco the drop
+        // pool includes the grease bottle.
+        if (taco.CurrentStatus == Taco.Status.NONE)
         {
             randomIndex = Random.Range(0, duringSteak.Length);
             var item = Instantiate(groundItemPrefab);

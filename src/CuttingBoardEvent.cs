@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Event passed to Game.UpdateGame. PlayerNumber is the player credited.
 /// </summary>
-public class CuttingBoardEvent : MonoBehaviour
+public class CuttingBoardEvent
 {
     public Type EventType;
     public int PlayerNumber;

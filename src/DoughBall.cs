@@ -3,7 +3,7 @@ using UnityEngine;
 using DG.Tweening;
 using UnityEngine.InputSystem;
 
-public class DoughEvent : MonoBehaviour
+public class DoughEvent
 {
     public int PlayerNumber;
     public int Punches;

@@ -240,7 +240,7 @@ public abstract class Game : NetworkBehaviour
     /// Needs to be called After any important game functionality is done
     /// </summary>
     [Server]
-    public virtual void UpdateGame(Object o)
+    public virtual void UpdateGame(object o)
     {
 
     }

@@ -112,15 +112,13 @@ public class GroundItem : InteractableItem
             }
             // Kills the old tweens first, since both loop forever (-1) and would otherwise stack
             // on each item change.
-            groundItemDisplay.DOKill();
-            // The target is world Y plus the offset passed to a local move, so the hop height
-            // depends on where the item sits.
-            groundItemDisplay.transform.DOLocalMoveY(groundItemDisplay.transform.position.y + hopDistance, hopDuration / 2).SetLoops(-1, LoopType.Yoyo).SetEase(Ease.InOutQuad);
+            groundItemDisplay.transform.DOKill();
+            groundItemDisplay.transform.DOLocalMoveY(groundItemDisplay.transform.localPosition.y + hopDistance, hopDuration / 2).SetLoops(-1, LoopType.Yoyo).SetEase(Ease.InOutQuad);
             groundItemDisplay.transform.DOLocalRotate(new Vector3(0f, 360f, 0f), spinDuration, RotateMode.Fast).SetRelative().SetLoops(-1, LoopType.Incremental).SetEase(Ease.Linear);
         }
         else
         {
-            groundItemDisplay.DOKill();
+            groundItemDisplay.transform.DOKill();
         }
     }
 

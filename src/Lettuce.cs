@@ -77,17 +77,17 @@ public class Lettuce : InteractableItem
             return;
         }
 
-        // Setting through NetworkCuts can destroy this object within the same call on the host.
-        NetworkCuts = Cuts + 1;
+        lettuceAnimator.SetFloat("Damage", (Cuts + 1) / (float)finalCuts);
 
-        lettuceAnimator.SetFloat("Damage", Cuts / (float)finalCuts);
-
-        // Sent after the increment, so the event carries the new count, 1 to 20.
-        game.UpdateGame(new LettuceEvent(LettuceEvent.Type.CUT, interactingPlayer.PlayerNumber, Cuts));
+        // The event carries the new count, 1 to 20.
+        game.UpdateGame(new LettuceEvent(LettuceEvent.Type.CUT, interactingPlayer.PlayerNumber, Cuts + 1));
 
         playCutSound();
         
         playCutAnimation(interactingPlayer);
+
+        // Set last: setting through NetworkCuts can destroy this object within the same call on the host.
+        NetworkCuts = Cuts + 1;
 
     }
 

@@ -1,7 +1,7 @@
 using Mirror;
 using UnityEngine;
 
-public class LettuceEvent : MonoBehaviour
+public class LettuceEvent
 {
     public enum Type { CREATED, DESTROYED, CUT }
 

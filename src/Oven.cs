@@ -179,6 +179,7 @@ public class Oven : InteractableItem
         if (interactingPlayer.item.ID == Item.ItemID.GREASE_BOTTLE)
         {
             NetworkIsOnFire = true;
+            fireTime = baseFireTime;
 
             interactingPlayer.ClearItem();
         } else

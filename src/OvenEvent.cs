@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Oven event for Game.UpdateGame. COOKING arrives about once a second.
 /// </summary>
-public class OvenEvent : MonoBehaviour
+public class OvenEvent
 {
     public Item item;
     public Type EventType;

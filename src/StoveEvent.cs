@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Stove event for Game.UpdateGame, carrying the item and a player number.
 /// </summary>
-public class StoveEvent : MonoBehaviour
+public class StoveEvent
 {
     public Item item;
     public Type EventType;

@@ -279,6 +279,7 @@ public class StoveTop : InteractableItem
         if (interactingPlayer.item.ID == Item.ItemID.GREASE_BOTTLE)
         {
             NetworkIsOnFire = true;
+            fireTime = baseFireTime;
             interactingPlayer.ClearItem();
         }
         else

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Mirror;
 
-public class TacoEvent : MonoBehaviour
+public class TacoEvent
 {
     public enum Type { STATUSCHAGE, CHEESEADD }
 

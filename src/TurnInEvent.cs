@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Turn-in event for Game.UpdateGame: the item handed to the customer and the player who handed it.
 /// </summary>
-public class TurnInEvent : MonoBehaviour
+public class TurnInEvent
 {
     public Item item;
     public int PlayerNumber;

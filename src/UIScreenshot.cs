@@ -27,6 +27,7 @@ public class UIScreenshot : MonoBehaviour
         DestroyImmediate(rt);
 
         byte[] bytes = image.EncodeToPNG();
+        DestroyImmediate(image);
         // Every capture overwrites the same file in the data folder.
         string path = Application.dataPath + "/UIScreenshot.png";
         System.IO.File.WriteAllBytes(path, bytes);

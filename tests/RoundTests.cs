@@ -93,9 +93,10 @@ public class RoundTests
     [Fact] // job 13, as example/taco.txt plays it
     public void TheTacoRoundPlayedByInputEndsWhenTheTacoIsHandedIn()
     {
-        UnityEngine.Random.InitState(1);
+        UnityEngine.Random.InitState(5);
         NetworkGamePlayer me = World.Host();
         World.Round<Classic_Taco>("Classic_Taco");
+        Assert.NotNull(Scenes.Find<GroundItem>("GREASE_BOTTLE")); // the drop while the beef is raw
         World.Use("RAW_BEEF");
         World.Use("Stove0");
         Engine.RunSeconds(10.5f);
@@ -134,7 +135,11 @@ public class RoundTests
         World.Round<Classic_Pie>("Classic_Pie");
         Scenes.Aim(me, "DoughBall");
         World.Hold("w", 0.3f);
-        for (int i = 0; i < 20; i++) { Scenes.Aim(me, "DoughBall"); World.Hold("leftButton", 0.04f); Engine.RunSeconds(1); }
+        for (int i = 0; i < 20; i++)
+        {
+            if (i == 10) Assert.Equal(0.6f, Scenes.Find("DoughMesh").transform.localScale.x, 3); // shrunk with each punch
+            Scenes.Aim(me, "DoughBall"); World.Hold("leftButton", 0.04f); Engine.RunSeconds(1);
+        }
         Assert.Equal(1000, me.Score); // 50 a punch, each after the dough ball has landed
         World.Use("DOUGHBALL");
         World.Use("ApplePie");

@@ -37,11 +37,7 @@ namespace DG.Tweening
             return t;
         }
 
-        internal static int Kill(Component target)
-        {
-            Transform tr = target.transform;
-            return tweens.RemoveAll(t => ReferenceEquals(t.target, target) || ReferenceEquals(t.target, tr));
-        }
+        internal static int Kill(Component target) => tweens.RemoveAll(t => ReferenceEquals(t.target, target));
 
         internal static void EngineReset() => tweens.Clear();
 
@@ -83,7 +79,7 @@ namespace DG.Tweening
 
     public static class ShortcutExtensions
     {
-        /// <summary>Kills the tweens of this component and of its transform.</summary>
+        /// <summary>Kills the tweens whose target is this component.</summary>
         public static int DOKill(this Component target) => DOTween.Kill(target);
 
         public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration)
