@@ -1,6 +1,5 @@
 using Mirror;
 using UnityEngine;
-using Object = UnityEngine.Object;
 
 /// <summary>
 /// Server-side rules for the taco round: beef, lettuce, cheese, then hand in. The taco's
