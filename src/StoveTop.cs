@@ -42,7 +42,7 @@ public class StoveTop : InteractableItem
     // The starting postion of the item when it is taken off the stove
     private Vector3 itemDisStartLoc = new Vector3(0, 0, 0);
     // The starting rotation of the itemDisplay when it is taken off the stove
-    private Quaternion itemDIsStartRot;
+    private Quaternion itemDisStartRot;
 
     // If a fire occurs, the fireTime will be set to a higher number. 
     // It decreases on the fixed update
@@ -88,7 +88,7 @@ public class StoveTop : InteractableItem
         Networkitem = new Item(Item.ItemID.EMPTY);
         itemDisplay.SetItem(item);
         itemDisStartLoc = itemDisplay.transform.position;
-        itemDIsStartRot = itemDisplay.transform.rotation;
+        itemDisStartRot = itemDisplay.transform.rotation;
         game = FindObjectOfType<Game>();
     }
 
@@ -303,13 +303,13 @@ public class StoveTop : InteractableItem
             {
                 // Swap: the player's item goes onto the stove, and the stove's item goes into the
                 // player's hand.
-                Item tempStoveItem = interactingPlayer.item;
+                Item playerItem = interactingPlayer.item;
 
                 interactingPlayer.Networkitem = item;
-                Networkitem = tempStoveItem;
+                Networkitem = playerItem;
 
                 exitingItem = interactingPlayer.item;
-                enteringItem = tempStoveItem;
+                enteringItem = playerItem;
             }
             // Stove has item and player is not holding anything
             else if (interactingPlayer.item.ID == Item.ItemID.EMPTY)
