@@ -117,17 +117,17 @@ public class CuttingBoard : InteractableItem
     [Server]
     public void SpawnItem(Item itemToSpawn)
     {
-        Vector3 playerVelocity = this.transform.right.normalized;
+        Vector3 rightDirection = this.transform.right.normalized;
         if (item.ID != Item.ItemID.EMPTY)
         {
             GroundItem groundItem = Instantiate(groundItemPrefab);
             groundItem.Networkitem = itemToSpawn;
-            groundItem.transform.position = this.transform.position + playerVelocity / 3;
+            groundItem.transform.position = this.transform.position + rightDirection / 3;
             NetworkServer.Spawn(groundItem.gameObject);
             Rigidbody groundItemRb = groundItem.gameObject.GetComponent<Rigidbody>();
             // Aims up and to the right. With right = (1,0,0), (1,3,0) normalizes to about (0.32,
             // 0.95, 0), and the impulse has magnitude 1/3.
-            groundItemRb.AddForce(((new Vector3(0, 3, 0) + playerVelocity).normalized) * (1.0f/3.0f),
+            groundItemRb.AddForce(((new Vector3(0, 3, 0) + rightDirection).normalized) * (1.0f/3.0f),
                 ForceMode.Impulse);
             groundItemRb.AddTorque(new Vector3(1, 1, 1), ForceMode.Impulse);
         }
