@@ -34,21 +34,21 @@ public class ItemDisplay : NetworkBehaviour
 
     public void UpdateVisuals(Item item)
     {
-        ItemData id = item.GetData();
+        ItemData data = item.GetData();
         // Unknown items keep the previous visuals, since the old mesh is destroyed only after this
         // check.
-        if (id == null)
+        if (data == null)
         {
             return;
         }
 
         if (heldMesh != null) { Destroy(heldMesh); }
 
-        Sprite icon = Resources.Load<Sprite>("Images/" + id.ResourceName);
+        Sprite icon = Resources.Load<Sprite>("Images/" + data.ResourceName);
         // Falls back to the item-empty sprite when the item has no icon.
         itemImage.sprite = icon != null ? icon : Resources.Load<Sprite>("Images/item-empty");
 
-        GameObject mesh = Resources.Load<GameObject>("Meshs/" + id.ResourceName);
+        GameObject mesh = Resources.Load<GameObject>("Meshs/" + data.ResourceName);
         if (mesh != null)
         {
             heldMesh = Instantiate(mesh, this.transform);
