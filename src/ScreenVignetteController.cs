@@ -36,7 +36,7 @@ public class ScreenVignetteController : MonoBehaviour
     public void ToggleVignetteEffect(float intensity)
     {
         if (fadeCoroutine != null) StopCoroutine(fadeCoroutine);
-        fadeCoroutine = StartCoroutine(FadeWater(intensity));
+        fadeCoroutine = StartCoroutine(FadeVignette(intensity));
     }
 
     public void SnapIntensity(float intensity)
@@ -49,7 +49,7 @@ public class ScreenVignetteController : MonoBehaviour
         }
     }
 
-    IEnumerator FadeWater(float target)
+    IEnumerator FadeVignette(float target)
     {
         if (vignMaterial == null || vignFeature == null) yield break;
 
