@@ -16,7 +16,7 @@ public class OnionGrenade : NetworkBehaviour
 
     public int ThrownPlayerNumber;
 
-    private bool alreadyRisen = false;
+    private bool alreadyLanded = false;
 
     void Start()
     {
@@ -29,7 +29,7 @@ public class OnionGrenade : NetworkBehaviour
         if (!NetworkServer.active) { return; }
 
         // The countdown starts only after the first contact and uses fixed steps.
-        if (alreadyRisen)
+        if (alreadyLanded)
         {
             if (timeToDespawn > 0)
             {
@@ -47,7 +47,7 @@ public class OnionGrenade : NetworkBehaviour
         Collider[] colliders = Physics.OverlapSphere(transform.position, grenadeCollider.radius + 0.2f);
         if (colliders.Length >= 2)
         {
-            alreadyRisen = true;
+            alreadyLanded = true;
             // Contact stays true while touching, so this RPC fires again on every tick of overlap.
             ShowParticles();
         }
