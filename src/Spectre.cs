@@ -214,9 +214,6 @@ public class Spectre : NetworkBehaviour
 	void HandleCameraRotation()
 	{
 		Vector2 input = playerControls.Spectre.Look.ReadValue<Vector2>();
-		Vector3 cameraPos = playerCamera.transform.position;
-		Vector3 cameraFwd = playerCamera.transform.forward;
-		Vector3 cameraRot = playerCamera.transform.rotation.eulerAngles;
 
 		// eulerAngles.x runs 0–360: 0–90 looks down, 270–360 looks up. Results between 90 and 270
 		// snap to the nearer limit, e.g. 95 → 90 and 265 → 270.
