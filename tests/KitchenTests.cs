@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using Xunit;
 using static Item.ItemID;
 
-/// <summary>Kitchen things, the player, effects, debug panel, spectator and item display (jobs 17-27).</summary>
+/// <summary>Kitchen things, the player, effects, debug panel, spectator and item display.</summary>
 public class KitchenTests
 {
     static NetworkGamePlayer Me => Scenes.LocalPlayer();
@@ -21,7 +21,7 @@ public class KitchenTests
     static float Water(NetworkGamePlayer p) => ((Material)Field(p.playerCamera.GetComponent<ScreenWaterController>(), "waterMaterial")).GetFloat("_Intensity");
     static float Vignette(NetworkGamePlayer p) => ((Material)Field(p.playerCamera.GetComponent<ScreenVignetteController>(), "vignMaterial")).GetFloat("_Radius");
 
-    // ---- 17 ground items ----
+    // ---- ground items ----
 
     [Fact]
     public void GroundItemsArePickedUpAfterTheHeldOneIsThrownAndFallBackAndSpin()
@@ -65,7 +65,7 @@ public class KitchenTests
         Assert.Equal(infinite, box != null);
     }
 
-    // ---- 18 cutting board ----
+    // ---- cutting board ----
 
     [Fact]
     public void ACuttingBoardTakesSwapsAndCutsWithAKnife()
@@ -126,7 +126,7 @@ public class KitchenTests
         Assert.Equal(0, me.Score);
     }
 
-    // ---- 19 stove, 20 oven ----
+    // ---- stove, oven ----
 
     [Fact]
     public void AStoveCooksTheOwnersBeefOnceFlippedWithASpatula()
@@ -225,7 +225,7 @@ public class KitchenTests
         Assert.Equal(raw, Cooking(station).ID);
     }
 
-    // ---- 21 lettuce, dough ball, apple pie, taco, customer, cheese grater ----
+    // ---- lettuce, dough ball, apple pie, taco, customer, cheese grater ----
 
     [Fact]
     public void ATacoTakesOnlyItsNextIngredient()
@@ -262,7 +262,7 @@ public class KitchenTests
         Assert.Equal(RAWAPPLEPIE, me.item.ID);
     }
 
-    // ---- 22 onion grenade ----
+    // ---- onion grenade ----
 
     [Fact]
     public void AnOnionGrenadeBurstsOnAPlayerAndTearsUpOthersNearButNotTheThrower()
@@ -302,7 +302,7 @@ public class KitchenTests
         Assert.True(burst.transform.position.z > me.transform.position.z + 2);
     }
 
-    // ---- 23 player ----
+    // ---- player ----
 
     [Fact]
     public void APlayerLooksAimsPunchesPoursThrowsPausesListsAndMoves()
@@ -345,7 +345,7 @@ public class KitchenTests
         Assert.Equal(2.5f, Vector3.Distance(at, me.transform.position), 2);
     }
 
-    // ---- 24 effects ----
+    // ---- effects ----
 
     [Fact]
     public void TearsDrunkAndStunChangeScreenAndMovesUntilTheirTimeRunsOut()
@@ -394,7 +394,7 @@ public class KitchenTests
         Assert.True(me.CanPunch);
     }
 
-    // ---- 25 debug panel ----
+    // ---- debug panel ----
 
     [Fact]
     public void TheDebugPanelListsThePlayersAndGivesThemEffects()
@@ -419,7 +419,7 @@ public class KitchenTests
         Assert.DoesNotContain(rows, r => r.gameObject.activeSelf);
     }
 
-    // ---- 26 spectator ----
+    // ---- spectator ----
 
     /// <summary>A spectator owned by the host's own connection (Spawn with an owner), so its input is live in this one process.</summary>
     static Spectre Spectate()
@@ -497,7 +497,7 @@ public class KitchenTests
         if (next != null) Assert.False(Shown(next, "ThirdPersonModel"));
     }
 
-    // ---- 27 item display ----
+    // ---- item display ----
 
     [Fact]
     public void AnItemDisplayShowsTheItemsIconOrTheEmptyOne()

@@ -15,7 +15,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs 1-9 (the menus, music and small screen parts), then the rules they rest on.</summary>
+/// <summary>The menus, music and small screen parts, then the rules they rest on.</summary>
 public class MenuTests
 {
     static void Press(string button) => Scenes.Find<Button>(button).Press();
@@ -86,7 +86,7 @@ public class MenuTests
 
     // ---- one test a job ----
 
-    [Fact] // Job 1: the intro card fades in, holds 3 s, fades out, then the main menu opens
+    [Fact] // The intro card fades in, holds 3 s, fades out, then the main menu opens
     public void IntroCardFadesInHoldsThreeSecondsFadesOutThenOpensTheMainMenu()
     {
         World.Load("DevCard");
@@ -102,7 +102,7 @@ public class MenuTests
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
     }
 
-    [Fact] // Job 2: version, panel moves, the mute icon flips and follows the saved mute
+    [Fact] // Version, panel moves, the mute icon flips and follows the saved mute
     public void MainMenuShowsTheVersionMovesPanelsAndItsMuteIconFollowsTheSavedMute()
     {
         Named();
@@ -123,7 +123,7 @@ public class MenuTests
         Assert.Equal("mute", Scenes.Find<Image>("Mute").sprite.name);
     }
 
-    [Fact] // Job 3: the name is saved, signs in to EOS and is loaded at the next start
+    [Fact] // The name is saved, signs in to EOS and is loaded at the next start
     public void PlayerNameIsSavedSignsInToEosAndComesBackOnTheNextStart()
     {
         World.Load();
@@ -139,7 +139,7 @@ public class MenuTests
         Assert.True(Scenes.Find<Button>("Continue").interactable);
     }
 
-    [Fact] // Job 4: a second copy joining by TCP (a plain client) is listed by the host; leaving removes it
+    [Fact] // A second copy joining by TCP (a plain client) is listed by the host; leaving removes it
     public void HostingALanLobbyListsAPlayerJoiningFromASecondCopy()
     {
         World.Host("Chef");
@@ -160,7 +160,7 @@ public class MenuTests
         Assert.True(Until(() => Scenes.Room.GamePlayers.Count == 1));
     }
 
-    [Fact] // Job 5: refused while the sign-in still runs (a second after Continue), hosts after
+    [Fact] // Refused while the sign-in still runs (a second after Continue), hosts after
     public void EosHostingIsRefusedBeforeSignInAndWorksAfter()
     {
         Named();
@@ -179,7 +179,7 @@ public class MenuTests
         Assert.False(Open("LandingPage"));
     }
 
-    [Fact] // Job 6: a code the lobby does not know is an address: "localhost" reaches a second copy (a plain listener)
+    [Fact] // A code the lobby does not know is an address: "localhost" reaches a second copy (a plain listener)
     public void JoiningByLocalhostGoesTheDirectWayAndClosesTheMenuOnConnect()
     {
         using var lobby = new Lobby(new Dictionary<string, string>());
@@ -201,7 +201,7 @@ public class MenuTests
         finally { peer.Stop(); }
     }
 
-    [Fact] // Job 6: an address that cannot be reached (here an empty one) fails the connect and gives the buttons back
+    [Fact] // An address that cannot be reached (here an empty one) fails the connect and gives the buttons back
     public void AFailedDirectJoinGivesTheButtonsBack()
     {
         using var lobby = new Lobby(new Dictionary<string, string>());
@@ -216,7 +216,7 @@ public class MenuTests
 
     const string Puid = "0123456789abcdef0123456789ABCDEF";
 
-    [Fact] // Job 6: a code the lobby knows goes the EOS way and is kept; no relay here, so the buttons come back
+    [Fact] // A code the lobby knows goes the EOS way and is kept; no relay here, so the buttons come back
     public void JoiningAKnownLobbyCodeGoesTheEosWayAndKeepsTheCode()
     {
         using var lobby = new Lobby(new Dictionary<string, string> { ["KITCHEN"] = Puid });
@@ -234,7 +234,7 @@ public class MenuTests
         Assert.Equal("KITCHEN", Scenes.Find<TMP_InputField>("IpAddress").text);
     }
 
-    [Fact] // Job 7: the bindings shown, a rebinding and sensitivity saved and loaded, then reset and saved
+    [Fact] // The bindings shown, a rebinding and sensitivity saved and loaded, then reset and saved
     public void OptionsShowRebindSaveAndReset()
     {
         Named();
@@ -261,7 +261,7 @@ public class MenuTests
         Assert.Equal(3f, PlayerPrefs.GetFloat("Sensitivity"));
     }
 
-    [Fact] // Job 8: menu music plays then loops, mutes, honours saved mute and volume; battle songs chain; random sounds
+    [Fact] // Menu music plays then loops, mutes, honours saved mute and volume; battle songs chain; random sounds
     public void MenuMusicLoopsAndMutesBattleSongsChainAndRandomSoundsPlay()
     {
         Named();
@@ -298,7 +298,7 @@ public class MenuTests
         Assert.StartsWith("battle", sound.clip.name);
     }
 
-    [Fact] // Job 9: menu camera turns, the version's background fits it, screenshot written, quit and leave
+    [Fact] // Menu camera turns, the version's background fits it, screenshot written, quit and leave
     public void MenuCameraTurnsTheVersionBackgroundFitsItsTextScreenshotsAreWrittenAndQuitLeaves()
     {
         Named();

@@ -7,7 +7,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>Jobs 10-16: the session's players and rounds, and the round rules they rest on.</summary>
+/// <summary>The session's players and rounds, and the round rules they rest on.</summary>
 public class RoundTests
 {
     static NetworkManagerMK Room => Scenes.Room;
@@ -22,7 +22,7 @@ public class RoundTests
 
     // ---- one test a job ----
 
-    [Fact] // job 10
+    [Fact]
     public void FourPlayersThenSpectatorsAndALeaversSlotAndScoreGoToTheNextJoiner()
     {
         World.Host();
@@ -47,7 +47,7 @@ public class RoundTests
         Assert.True(back.CanMove);
     }
 
-    [Fact] // job 11
+    [Fact]
     public void ARoundSceneStartsItsGameAndItsEndGoesBackToTheMainMenuForTheNextRound()
     {
         NetworkGamePlayer me = World.Host();
@@ -67,7 +67,7 @@ public class RoundTests
         Assert.NotNull(Scenes.Find("RAW_BEEF"));
     }
 
-    [Fact] // job 12
+    [Fact]
     public void TheCountdownReachesEveryPlayerThenInputMovesAndTheHintShows()
     {
         NetworkGamePlayer me = World.Host(), guest = Join();
@@ -90,7 +90,7 @@ public class RoundTests
         Assert.Equal(Spawn(0), me.transform.position);
     }
 
-    [Fact] // job 13, as example/taco.txt plays it
+    [Fact] // As example/taco.txt plays it
     public void TheTacoRoundPlayedByInputEndsWhenTheTacoIsHandedIn()
     {
         UnityEngine.Random.InitState(5);
@@ -127,7 +127,7 @@ public class RoundTests
         Assert.Equal("Winner <br>Chef<br> Return to menu in: 10", Top(me));
     }
 
-    [Fact] // job 14, as example/pie.txt plays it
+    [Fact] // As example/pie.txt plays it
     public void ThePieRoundPlayedByInputEndsWhenThePieIsHandedIn()
     {
         UnityEngine.Random.InitState(1);
@@ -170,7 +170,7 @@ public class RoundTests
         Assert.Equal("Winner <br>Chef<br> Return to menu in: 10", Top(me));
     }
 
-    [Fact] // job 15
+    [Fact]
     public void EachGroceryPlayerGetsACartInItsColourThatKeepsTheItemsInside()
     {
         World.Host();
@@ -193,7 +193,7 @@ public class RoundTests
         Assert.Empty(Cart(1).ItemsInCart);
     }
 
-    [Fact] // job 16
+    [Fact]
     public void TheSoupRoundCountsDownThenSendsAFallenPlayerBackToItsSpawn()
     {
         NetworkGamePlayer me = World.Host();
